@@ -1,13 +1,20 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FontAwesome;
 using PelteMex.Views;
 
 namespace PelteMex
 {
     public partial class AppShell : Xamarin.Forms.Shell
     {
+        private Image HeaderImage;
+        private ImageButton AboutButton;
+        private Label VersionNumber;
+        private Label VersionChannel;
+        private ImageButton ModeButton;
+        private FlyoutItem DictationItem;
+        private FlyoutItem SitesItem;
+
         private void InitializeComponent()
         {
             var resources = new ResourceDictionary();

@@ -22,7 +22,8 @@ namespace BridaLor
 		{
 			Online,
 			Batch,
-			DigitalDication
+			DigitalDication,
+			Correction
 		}
 
 		public enum VocalDirectRecModes
@@ -55,7 +56,8 @@ namespace BridaLor
 			PauseAsked,
 			ControlMode,
 			IncompatibleElement,
-			AlreadyConnected
+			AlreadyConnected,
+			Ready
 		}
 
 		public enum AudioFeedBacks

@@ -60,10 +60,11 @@ namespace PelteMex.Classes
 
             InitializeTCPClientProperties();
             InitProtocolClient();
+            InitJitterBufferClientRecording();
         }
 
         public bool PrepareTCPConfig(string ip, int port, uint jitterBufferCountClient = 2, 
-            int bitsPerSampleClient = 16, int channelsClient = 1, bool useJitterBufferClientRecording = false)
+            int bitsPerSampleClient = 16, int channelsClient = 1, bool isPassthrough = false)
         {
             try
             {
@@ -74,7 +75,7 @@ namespace PelteMex.Classes
                     m_Config.JitterBufferCountClient = jitterBufferCountClient;
                     m_Config.BitsPerSampleClient = bitsPerSampleClient;
                     m_Config.ChannelsClient = channelsClient;
-                    m_Config.UseJitterBufferClientRecording = useJitterBufferClientRecording;
+                    m_Config.UseJitterBufferClientRecording = isPassthrough;
                 }
                 return true;
             }

@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using PelteMex;
 using FontNoice;
 using System.Linq.Expressions;
-using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.Forms.Internals;
 using Newtonsoft.Json.Linq;
 

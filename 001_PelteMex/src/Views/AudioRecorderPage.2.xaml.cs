@@ -150,7 +150,7 @@ namespace PelteMex.Views
                     // client copy before it is overwritten below.
                     if (pelteMexActionsObj.CurrentVocalDirectRecMode != pelteMexActionsObj_client.CurrentVocalDirectRecMode)
                     {
-                        if (pelteMexActionsObj.CurrentVocalDirectRecMode == PelteMexActionsObj.VocalDirectRecModes.Insert)
+                        if (pelteMexActionsObj.CurrentVocalDirectRecMode == PelteMexActionsObj.VocalDirectRecModes.Insertion)
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
@@ -182,7 +182,7 @@ namespace PelteMex.Views
 
                 // Any state other than Configuration hides the control frame. The Configuration
                 // case in the switch shows it again.
-                if (pelteMexActionsObj.CurrentVocalDirectState != PelteMexActionsObj.VocalDirectStates.Configuration)
+                if (pelteMexActionsObj.CurrentVocalDirectState != PelteMexActionsObj.VocalDirectStates.ControlMode)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -223,7 +223,7 @@ namespace PelteMex.Views
                             });
 
                             break;
-                        case PelteMexActionsObj.VocalDirectStates.Inactive:
+                        case PelteMexActionsObj.VocalDirectStates.InactiveIdle:
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 StateLabel.Text = "Inactif";
@@ -231,7 +231,7 @@ namespace PelteMex.Views
                             });
 
                             break;
-                        case PelteMexActionsObj.VocalDirectStates.Waiting:
+                        case PelteMexActionsObj.VocalDirectStates.ActiveIdle:
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 StateLabel.Text = "En attente";
@@ -319,7 +319,7 @@ namespace PelteMex.Views
                             });
 
                             break;
-                        case PelteMexActionsObj.VocalDirectStates.RecordingStoppingAsked:
+                        case PelteMexActionsObj.VocalDirectStates.PauseAsked:
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 StateLabel.Text = "Arrêt de l'enregistrement";
@@ -356,7 +356,7 @@ namespace PelteMex.Views
                             });
 
                             break;
-                        case PelteMexActionsObj.VocalDirectStates.FastFowarding:
+                        case PelteMexActionsObj.VocalDirectStates.FastForwarding:
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 StateLabel.Text = "Avance rapide";
@@ -364,7 +364,7 @@ namespace PelteMex.Views
                             });
 
                             break;
-                        case PelteMexActionsObj.VocalDirectStates.Rewinding:
+                        case PelteMexActionsObj.VocalDirectStates.FastRewinding:
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 StateLabel.Text = "Retour arrière";
@@ -372,7 +372,7 @@ namespace PelteMex.Views
                             });
 
                             break;
-                        case PelteMexActionsObj.VocalDirectStates.Configuration:
+                        case PelteMexActionsObj.VocalDirectStates.ControlMode:
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 ControlMode(true);
@@ -416,20 +416,20 @@ namespace PelteMex.Views
         /// </summary>
         private void VsAudioCommand_Nonification()
         {
-            pelteMexActionsObj_client.PlayPause = PelteMexActionsObj.VocalDirectButtonStates.Off;
-            pelteMexActionsObj_client.Record = PelteMexActionsObj.VocalDirectButtonStates.Off;
-            pelteMexActionsObj_client.FastForward = PelteMexActionsObj.VocalDirectButtonStates.Off;
-            pelteMexActionsObj_client.FastRewind = PelteMexActionsObj.VocalDirectButtonStates.Off;
-            pelteMexActionsObj_client.Delete = PelteMexActionsObj.VocalDirectButtonStates.Off;
-            pelteMexActionsObj_client.Send = PelteMexActionsObj.VocalDirectButtonStates.Off;
-            pelteMexActionsObj_client.New = PelteMexActionsObj.VocalDirectButtonStates.Off;
-            pelteMexActionsObj_client.InsertOverWrite = PelteMexActionsObj.VocalDirectButtonStates.Off;
-            pelteMexActionsObj_client.InstructionDictation = PelteMexActionsObj.VocalDirectButtonStates.Off;
-            pelteMexActionsObj_client.AudioPositionChanged = PelteMexActionsObj.VocalDirectButtonStates.Off;
-            pelteMexActionsObj_client.Cancel = PelteMexActionsObj.VocalDirectButtonStates.Off;
-            pelteMexActionsObj_client.F1 = PelteMexActionsObj.VocalDirectButtonStates.Off;
-            pelteMexActionsObj_client.F2 = PelteMexActionsObj.VocalDirectButtonStates.Off;
-            pelteMexActionsObj_client.F3 = PelteMexActionsObj.VocalDirectButtonStates.Off;
+            pelteMexActionsObj_client.PlayPause = PelteMexActionsObj.VocalDirectButtonStates.None;
+            pelteMexActionsObj_client.Record = PelteMexActionsObj.VocalDirectButtonStates.None;
+            pelteMexActionsObj_client.FastForward = PelteMexActionsObj.VocalDirectButtonStates.None;
+            pelteMexActionsObj_client.FastRewind = PelteMexActionsObj.VocalDirectButtonStates.None;
+            pelteMexActionsObj_client.Delete = PelteMexActionsObj.VocalDirectButtonStates.None;
+            pelteMexActionsObj_client.Send = PelteMexActionsObj.VocalDirectButtonStates.None;
+            pelteMexActionsObj_client.New = PelteMexActionsObj.VocalDirectButtonStates.None;
+            pelteMexActionsObj_client.InsertOverWrite = PelteMexActionsObj.VocalDirectButtonStates.None;
+            pelteMexActionsObj_client.InstructionDictation = PelteMexActionsObj.VocalDirectButtonStates.None;
+            pelteMexActionsObj_client.AudioPositionChanged = PelteMexActionsObj.VocalDirectButtonStates.None;
+            pelteMexActionsObj_client.Cancel = PelteMexActionsObj.VocalDirectButtonStates.None;
+            pelteMexActionsObj_client.F1 = PelteMexActionsObj.VocalDirectButtonStates.None;
+            pelteMexActionsObj_client.F2 = PelteMexActionsObj.VocalDirectButtonStates.None;
+            pelteMexActionsObj_client.F3 = PelteMexActionsObj.VocalDirectButtonStates.None;
         }
 
         /// <summary>
@@ -721,7 +721,7 @@ namespace PelteMex.Views
             }
         }
 
-        void ShowInfosOverlay(bool show)
+        void ShowInfosOverlay(bool show = true)
         {
             if (show)
             {

@@ -119,7 +119,7 @@ namespace PelteMex.Views
             PlayPauseButton.Source = base.Resources[ "PlayButtonImage" ] as FontImageSource;
             // The Record style follows the current dictation mode, so paused recording in
             // instruction mode keeps the instruction colour.
-            if( pelteMexActionsObj_client.CurrentVocalDirectDictationMode == BridaLor.PelteMexActionsObj.VocalDirectDictationModes.NormalDictation )
+            if( pelteMexActionsObj_client.CurrentVocalDirectDictationMode == BridaLor.PelteMexActionsObj.VocalDirectDictationModes.Dictation )
                 RecordButton.Style = base.Resources[ "RecordButtonStyle" ] as Style;
             else
                 RecordButton.Style = base.Resources[ "RecordInstButtonStyle" ] as Style;
@@ -137,7 +137,7 @@ namespace PelteMex.Views
         {
             RecordButton.Source = base.Resources[ "RecordButtonImage" ] as FontImageSource;
             PlayPauseButton.Source = base.Resources[ "PlayButtonImage" ] as FontImageSource;
-            if( pelteMexActionsObj_client.CurrentVocalDirectDictationMode == BridaLor.PelteMexActionsObj.VocalDirectDictationModes.NormalDictation )
+            if( pelteMexActionsObj_client.CurrentVocalDirectDictationMode == BridaLor.PelteMexActionsObj.VocalDirectDictationModes.Dictation )
                 RecordButton.Style = base.Resources[ "RecordButtonStyle" ] as Style;
             else
                 RecordButton.Style = base.Resources[ "RecordInstButtonStyle" ] as Style;

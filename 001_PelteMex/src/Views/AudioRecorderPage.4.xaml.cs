@@ -468,7 +468,7 @@ namespace PelteMex.Views
                         // The same slider drives two positions. The value goes to the dictation
                         // position in dictation mode and to the instruction position in every
                         // other mode. The other position keeps its last value.
-                        if (pelteMexActionsObj_client.CurrentVocalDirectDictationMode == PelteMexActionsObj.VocalDirectDictationModes.DictationMode)
+                        if (pelteMexActionsObj_client.CurrentVocalDirectDictationMode == PelteMexActionsObj.VocalDirectDictationModes.Dictation)
                         {
                             pelteMexActionsObj_client.DictationAudioPosition = value;
                         }

@@ -1,7 +1,6 @@
 using NAudio.Wave;
 using System;
 using PelteMex.Classes;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -13,7 +13,6 @@ using Android.Webkit;
 using Android.Widget;
 using Android.OS;
 
-using PelteMex.Core;
 using System.Threading.Tasks;
 using System.Text;
 
@@ -34,6 +33,22 @@ namespace PelteMex.Android
         DataPathPattern = ".*\\.vconf")]
 	public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
 	{
+		protected override void OnCreate(Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+			Xamarin.Essentials.Platform.Init(this, savedInstanceState);
+			global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
+			ZXing.Net.Mobile.Forms.Android.Platform.Init();
+			// The shared app gets the microphone through DependencyService, so it is registered before the App exists.
+			global::Xamarin.Forms.DependencyService.Register<IAudioStreamRecorder, PelteMex.Droid.Services.AndroidAudioStreamRecorder>();
+			PelteMex.Views.NewSitePage.EmulateBackPressed = OnBackPressed;
+			PelteMex.Views.SiteDetailPage.EmulateBackPressed = OnBackPressed;
+			// A .vconf opened from another app starts the app with it: it is stored before the App reads it.
+			if (Intent.ActionView.Equals(Intent.Action) && Intent.Data != null)
+				HandleLaunchIntent().Wait();
+			LoadApplication(new App());
+		}
+
 		protected override void OnNewIntent(Intent intent)
 		{
 			base.OnNewIntent(intent);

@@ -3,9 +3,6 @@ using Foundation;
 using UIKit;
 using Xamarin.Forms.Platform.iOS;
 using PelteMex.iOS.Services;
-using PelteMex.Services.WebsocketService.Services;
-using PelteMex.Services.WebsocketService.Responses;
-using PelteMex.Services.WebsocketService.Notifications;
 using CoreFoundation;
 using AVFoundation;
 using CoreMedia;
@@ -24,6 +21,16 @@ namespace PelteMex.iOS
         /// </summary>
         public AppDelegate()
         {
+        }
+
+        public override bool FinishedLaunching(UIApplication app, NSDictionary options)
+        {
+            global::Xamarin.Forms.Forms.Init();
+            ZXing.Net.Mobile.Forms.iOS.Platform.Init();
+            // The shared app gets the microphone through DependencyService, so it is registered before the App exists.
+            global::Xamarin.Forms.DependencyService.Register<IAudioStreamRecorder, IOSAudioStreamRecorder>();
+            LoadApplication(new App());
+            return base.FinishedLaunching(app, options);
         }
     }
 }

@@ -1,8 +1,8 @@
 using System;
 using AudioToolbox;
 using CoreFoundation;
-using Plugin.AudioRecorder;
-using PelteMex.iOS.Helpers;
+using System.Runtime.InteropServices;
+using AVFoundation;
 using static CoreFoundation.DispatchTime;
 
 namespace PelteMex.iOS.Services
@@ -10,6 +10,7 @@ namespace PelteMex.iOS.Services
     public class IOSAudioStreamRecorder : IAudioStreamRecorder
     {
         private InputAudioQueue audioQueue;
+        private readonly IntPtr[] buffers = new IntPtr[3];
         private int sampleRateInHz = 16000;
         private readonly int channel = 1;
         private readonly int bitsPerSample = 16;
@@ -35,8 +36,48 @@ namespace PelteMex.iOS.Services
         {
         }
 
+        public bool InitializeRecorder(int sampleRateInHz = 16000)
+        {
+            this.sampleRateInHz = sampleRateInHz;
+            Console.WriteLine($"InitializeRecorder({sampleRateInHz}) : Audio BufferSize : {bufferSize}");
+            // iOS records only in a session whose category allows input.
+            AVAudioSession.SharedInstance().SetCategory(AVAudioSessionCategory.PlayAndRecord);
+            AVAudioSession.SharedInstance().SetActive(true);
+
+            audioQueue?.Dispose();
+            audioQueue = new InputAudioQueue(new AudioStreamBasicDescription
+            {
+                SampleRate = sampleRateInHz,
+                Format = format,
+                FormatFlags = AudioFormatFlags.LinearPCMIsSignedInteger | AudioFormatFlags.LinearPCMIsPacked,
+                FramesPerPacket = 1,
+                ChannelsPerFrame = channel,
+                BitsPerChannel = bitsPerSample,
+                BytesPerFrame = channel * bitsPerSample / 8,
+                BytesPerPacket = channel * bitsPerSample / 8
+            });
+            audioQueue.InputCompleted += QueueInputCompleted;
+            for (int i = 0; i < buffers.Length; i++)
+                audioQueue.AllocateBuffer(BufferSize, out buffers[i]);
+
+            return true;
+        }
+
         public void DumpRecorder()
         {
+        }
+
+        public bool StartRecording()
+        {
+            Console.WriteLine("IOS : CALL : StartRecording()");
+
+            // A stop hands every buffer back, so each start queues them again.
+            foreach (var buffer in buffers)
+                audioQueue.EnqueueBuffer(buffer, BufferSize, null);
+            isRecording = audioQueue.Start() == AudioQueueStatus.Ok;
+            OnActiveChanged?.Invoke(this, isRecording);
+
+            return isRecording;
         }
 
         public void StopRecording()
@@ -47,9 +88,10 @@ namespace PelteMex.iOS.Services
             // Stops at once rather than draining, then flushes and resets the queue before the
             // flag is cleared.
             audioQueue.Stop(true);
-            audioQueue.FlushBuffers();
+            audioQueue.Flush();
             audioQueue.Reset();
             isRecording = false;
+            OnActiveChanged?.Invoke(this, false);
         }
 
         private void QueueInputCompleted(object sender, InputCompletedEventArgs e)
@@ -58,8 +100,20 @@ namespace PelteMex.iOS.Services
             // dropped.
             if (OnAudioBuffer != null)
             {
-                OnAudioBuffer(this, e.Buffer.AudioBytes);
+                var audioBytes = new byte[e.Buffer.AudioDataByteSize];
+                Marshal.Copy(e.Buffer.AudioData, audioBytes, 0, audioBytes.Length);
+                // An exception must not leave this native callback; listeners hear of it as on Android.
+                try
+                {
+                    OnAudioBuffer(this, audioBytes);
+                }
+                catch (Exception exception)
+                {
+                    OnException?.Invoke(this, exception);
+                }
             }
+            // The buffer goes back to the queue to be filled again while recording goes on.
+            audioQueue.EnqueueBuffer(e.IntPtrBuffer, BufferSize, e.PacketDescriptions);
         }
     }
 }

@@ -1,4 +1,4 @@
-using PelteMex.Services.WebsocketService.Services;
+using Foundation;
 
 namespace PelteMex.iOS.Services
 {
@@ -8,5 +8,13 @@ namespace PelteMex.iOS.Services
         /// GetRootUrl runs once at construction and its return value is not kept.
         /// </summary>
         public RootBaseUrl_iOS() => GetRootUrl();
+
+        /// <summary>
+        /// Files bundled with the app are read from the app bundle, so relative web paths resolve
+        /// against it.
+        /// </summary>
+        public string GetUrl() => GetRootUrl();
+
+        private string GetRootUrl() => NSBundle.MainBundle.BundlePath;
     }
 }

@@ -13,6 +13,7 @@ using PelteMex;
 using PelteMex.Models;
 using PelteMex.Views;
 using Phone;
+using VocalDirect;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
@@ -26,6 +27,7 @@ namespace PelteMex.Tests
         readonly StringWriter log = new StringWriter();
         readonly TextWriter logWriter;
         readonly TextWriter consoleOut = Console.Out;
+        readonly List<VocalDirectServer> servers = new List<VocalDirectServer>();
 
         /// <summary>The app's data folder (LocalApplicationData): sites.conf, computer.conf, preferences.</summary>
         protected string DataFolder { get; }
@@ -57,6 +59,23 @@ namespace PelteMex.Tests
         /// <summary>Writes computer.conf (the saved workstation) as DataController does.</summary>
         protected void SaveComputer(Computer computer) =>
             File.WriteAllText(Path.Combine(DataFolder, "computer.conf"), JsonConvert.SerializeObject(computer));
+
+        /// <summary>The stand-in workstation(s) and their proxy on free ports of 127.0.0.1, stopped after the test.</summary>
+        protected VocalDirectServer StartVocalDirect(params Workstation[] workstations)
+        {
+            var server = new VocalDirectServer(0, 0, 0, workstations);
+            server.Start();
+            servers.Add(server);
+            return server;
+        }
+
+        /// <summary>An active site whose addresses and ports point at the stand-in workstation's proxy.</summary>
+        protected static Site SiteOf(VocalDirectServer server, string name, string login) => new Site
+        {
+            Id = name, Name = name, Login = login, URL = "127.0.0.1", IsActive = true,
+            ServerPort = server.ProxyPort, CommandPort = server.CommandPort, AudioPort = server.AudioPort,
+            CanEditName = true, CanEditProperties = true, ShowProperties = true
+        };
 
         /// <summary>Starts the app as the phone does (optionally launched with a .vconf text).</summary>
         protected App Start(string vconfText = null) => App = PhoneHost.Start(vconfText);
@@ -127,6 +146,10 @@ namespace PelteMex.Tests
         {
             if (App == null)
                 return;
+            // The app leaves the screen first, and the disconnection below pushes no ComputersPage: such a
+            // page's connection thread would otherwise go on after the page is gone, into the next test.
+            PhoneHost.Stop();
+            App.ComputersPageShowed = true;
             // The Microphone page lives as long as the app on the phone: its connection loops and
             // links are stopped here, so they cannot reach the next app through the static App.
             var recorder = OnMain(() => CurrentShell.Items.SelectMany(item => item.Items).SelectMany(section => section.Items)
@@ -142,7 +165,9 @@ namespace PelteMex.Tests
             App.VSDatingClient = null;
             App.VSDatingClientListChangedEventAttached = false;
             App.IncomingVConf = null;
+            App.DefaultSite = null;
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            App.ComputersPageShowed = false;
             // Drops the app's services (e.g. the SitesStore holding its list) so the next start makes new ones.
             var services = (IDictionary)typeof(DependencyService).GetField("DependencyImplementations", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             lock (typeof(DependencyService).GetField("s_dependencyLock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
@@ -155,6 +180,7 @@ namespace PelteMex.Tests
         public void Dispose()
         {
             StopApp();
+            servers.ForEach(server => server.Stop());
             Console.SetOut(consoleOut);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
             Environment.SetEnvironmentVariable(WavMicrophone.FileVariable, null);

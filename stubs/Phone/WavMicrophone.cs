@@ -95,6 +95,8 @@ namespace Phone
                 var wait = next - clock.Elapsed;
                 if (wait > TimeSpan.Zero)
                     Thread.Sleep(wait);
+                if (reader != Thread.CurrentThread)
+                    break;
                 next += interval;
                 var buffer = new byte[bufferSize];
                 var count = Math.Max(0, Math.Min(bufferSize, samples.Length - position));

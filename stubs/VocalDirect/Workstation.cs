@@ -203,7 +203,6 @@ namespace VocalDirect
             lock (m_Lock)
             {
                 Tick();
-                Open();
                 int mode = (int)m_State.CurrentVocalDirectDictationMode;
                 int position = (int)m_Position[mode];
                 if (m_State.CurrentVocalDirectRecMode == VocalDirectRecModes.Overwrite)

@@ -79,15 +79,5 @@ namespace PelteMex.Tests
             Tap(about);
             WaitUntil(() => CurrentShell.Navigation.NavigationStack.OfType<AboutPage>().Count() == 2, "About again after the flyout opened");
         }
-
-        // A port of this machine where nothing listens: the Microphone page tries it and fails.
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
     }
 }

@@ -77,6 +77,16 @@ namespace PelteMex.Tests
             CanEditName = true, CanEditProperties = true, ShowProperties = true
         };
 
+        /// <summary>A port of 127.0.0.1 where nothing listens.</summary>
+        protected static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         /// <summary>Starts the app as the phone does (optionally launched with a .vconf text).</summary>
         protected App Start(string vconfText = null) => App = PhoneHost.Start(vconfText);
 

@@ -226,14 +226,5 @@ namespace PelteMex.Tests
         static Button ButtonOf(Page page, string text) => OnMain(() => Descendants(page).OfType<Button>().Single(b => b.Text == text));
 
         static void Type(Page page, string entry, string text) => OnMain(() => ((Entry)page.FindByName(entry)).Text = text);
-
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
     }
 }

@@ -41,7 +41,8 @@ namespace PelteMex.Classes
         private void AudioStreamRecorder_onAudioBuffer(object sender, byte[] buffer)
         {
             OnWAVBufferReady.Invoke(this, buffer);
-            OnAudioPeakChanged.Invoke(this, GetPeakMono(buffer));
+            if (IsRecording)
+                OnAudioPeakChanged.Invoke(this, GetPeakMono(buffer));
         }
 
         public void StartRecording()

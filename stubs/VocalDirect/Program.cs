@@ -1,8 +1,9 @@
 // Stand-in for the dictation workstation program (VocalDirect) and its site's dating proxy, started
 // from the command line:
 // Usage : VocalDirect [--proxy-port N] [--command-port N] [--audio-port N] [--version 8.5.0.0]
-//         [--push-to-talk] [--dictations DOSSIER] nom,login[,adresse] [nom,login[,adresse] ...]
+//         [--push-to-talk] [--dictations DOSSIER] [--workflow] [--correction] nom,login[,adresse] [nom,login[,adresse] ...]
 // Ports 0 (the default) take a free port; the address defaults to 127.0.0.1.
+// --workflow: its dictations are workflow dictations (titled, with instructions); --correction: correction recognition.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -15,7 +16,7 @@ namespace VocalDirect
         {
             int proxyPort = 0, commandPort = 0, audioPort = 0;
             string version = "8.5.0.0", dictations = "dictations";
-            bool pushToTalk = false;
+            bool pushToTalk = false, workFlow = false, correction = false;
             List<string[]> postes = new List<string[]>();
             for (int index = 0; index < args.Length; index++)
             {
@@ -27,18 +28,21 @@ namespace VocalDirect
                     case "--version": version = args[++index]; break;
                     case "--push-to-talk": pushToTalk = true; break;
                     case "--dictations": dictations = args[++index]; break;
+                    case "--workflow": workFlow = true; break;
+                    case "--correction": correction = true; break;
                     default: postes.Add(args[index].Split(',')); break;
                 }
             }
             if (postes.Count == 0 || postes.Exists(poste => poste.Length < 2))
             {
-                Console.WriteLine("Usage : VocalDirect [--proxy-port N] [--command-port N] [--audio-port N] [--version 8.5.0.0] [--push-to-talk] [--dictations DOSSIER] nom,login[,adresse] ...");
+                Console.WriteLine("Usage : VocalDirect [--proxy-port N] [--command-port N] [--audio-port N] [--version 8.5.0.0] [--push-to-talk] [--dictations DOSSIER] [--workflow] [--correction] nom,login[,adresse] ...");
                 return 1;
             }
 
             List<Workstation> workstations = new List<Workstation>();
             foreach (string[] poste in postes)
-                workstations.Add(new Workstation(poste[0], poste[1], poste.Length > 2 ? poste[2] : "127.0.0.1", version, pushToTalk, dictations));
+                workstations.Add(new Workstation(poste[0], poste[1], poste.Length > 2 ? poste[2] : "127.0.0.1", version, pushToTalk, dictations,
+                    workFlow, correction ? BridaLor.PelteMexActionsObj.RecognitionTypes.Correction : BridaLor.PelteMexActionsObj.RecognitionTypes.Online));
             VocalDirectServer server = new VocalDirectServer(proxyPort, commandPort, audioPort, workstations.ToArray());
             server.Start();
 

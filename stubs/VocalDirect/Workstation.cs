@@ -29,6 +29,7 @@ namespace VocalDirect
         private readonly Stopwatch m_Clock = Stopwatch.StartNew();
         private double m_LastTick;
         private double m_PauseAskedTime;
+        private int m_Dictations;
         private TcpListener m_CommandListener;
         private TcpListener m_AudioListener;
         private TcpClient m_Phone;
@@ -42,7 +43,8 @@ namespace VocalDirect
         public int AudioPort { get; set; }
         public string LastDictationPath { get; private set; }
 
-        public Workstation(string name, string login, string address = "127.0.0.1", string version = "8.5.0.0", bool pushToTalk = false, string dictationsFolder = "dictations")
+        public Workstation(string name, string login, string address = "127.0.0.1", string version = "8.5.0.0", bool pushToTalk = false, string dictationsFolder = "dictations",
+            bool workFlowDictation = false, RecognitionTypes recognitionType = RecognitionTypes.Online)
         {
             Name = name;
             Login = login;
@@ -53,6 +55,8 @@ namespace VocalDirect
             m_State.VersionVocalDirect = version;
             m_State.SessionName = name;
             m_State.IsPushtoTalk = pushToTalk;
+            m_State.IsWorkFlowDictation = workFlowDictation;
+            m_State.RecognitionType = recognitionType;
         }
 
         public PelteMexActionsObj State
@@ -319,6 +323,8 @@ namespace VocalDirect
                 return;
             m_State.IsInDictation = true;
             m_State.CurrentVocalDirectState = VocalDirectStates.RecordingPause;
+            if (m_State.IsWorkFlowDictation)
+                m_State.DictationTitle = "Dictée " + ++m_Dictations;
             Console.WriteLine(Name + " : nouvelle dictée");
         }
 

@@ -10,14 +10,15 @@ using PelteMex.Views;
 using VocalDirect;
 using Xamarin.Forms;
 using Xunit;
+using static BridaLor.PelteMexActionsObj;
 
 namespace PelteMex.Tests
 {
     /// <summary>What the Microphone page tests share: the stand-in workstation and the page's named elements.</summary>
     public abstract class MicrophonePageTest : AppTest
     {
-        protected Workstation Poste(string name, string version = "8.5.0.0", bool pushToTalk = false) =>
-            new Workstation(name, "bob", "127.0.0.1", version, pushToTalk, Path.Combine(DataFolder, "dictations"));
+        protected Workstation Poste(string name, string version = "8.5.0.0", bool pushToTalk = false, bool workFlow = false, RecognitionTypes recognition = RecognitionTypes.Online) =>
+            new Workstation(name, "bob", "127.0.0.1", version, pushToTalk, Path.Combine(DataFolder, "dictations"), workFlow, recognition);
 
         /// <summary>The site "Cabinet" of bob on this server and the workstation saved as the list saves it.</summary>
         protected void SaveSiteAndComputer(VocalDirectServer server, Workstation poste, string login = "bob")
@@ -54,6 +55,8 @@ namespace PelteMex.Tests
         }
 
         protected static bool Shows(Page page, string button, string image) => Get<ImageButton>(page, button).Source == page.Resources[image];
+
+        protected static bool Styled(Page page, string button, string style) => Get<ImageButton>(page, button).Style == page.Resources[style];
     }
 
     public class AudioRecorderTests : MicrophonePageTest
@@ -145,6 +148,39 @@ namespace PelteMex.Tests
             foreach (var button in new[] { "New", "Record", "FastRewind", "FastForward", "PlayPause", "Delete", "Cancel" })
                 Assert.Subset(sent.ToHashSet(), new[] { button + " Down", button + " Up" }.ToHashSet());
             Assert.Contains("New AudioPosition (100)", sent);
+        }
+
+        [Fact]
+        public void InsertOverwrite_And_InstructionDictation_OfAWorkflowCorrection_ReachTheWorkstation_AndThePageFollows()
+        {
+            var poste = Poste("POSTE-1", workFlow: true, recognition: RecognitionTypes.Correction);
+            var page = StartConnected(StartVocalDirect(poste), poste);
+            Click(page, "NewSendButton");
+            WaitUntil(() => Get<Label>(page, "TitleLabel").Text == "Dictée 1" && State(page) == "Pause"
+                            && Get<View>(page, "InstDictButton").IsEnabled && Get<View>(page, "InsertOverwriteButton").IsEnabled, "workflow dictation opened");
+
+            Click(page, "InsertOverwriteButton");
+            WaitUntil(() => Shows(page, "InsertOverwriteButton", "OverwriteButtonImage"), "overwrite mode");
+            Assert.Equal(VocalDirectRecModes.Overwrite, poste.State.CurrentVocalDirectRecMode);
+
+            // The instruction has its own audio: recorded there, it leaves the dictation empty.
+            Click(page, "InstDictButton");
+            WaitUntil(() => Shows(page, "InstDictButton", "DictationButtonImage") && Styled(page, "RecordButton", "RecordInstButtonStyle"), "instruction mode");
+            Click(page, "RecordButton");
+            WaitUntil(() => poste.State.InstructionAudioLength >= 300, "instruction audio received");
+            Click(page, "RecordButton");
+            var slider = OnMain(() => Get<Slider>(page, "AudioSlider"));
+            WaitUntil(() => State(page) == "Pause" && Styled(page, "RecordButton", "RecordInstButtonStyle") && slider.Maximum >= 300, "instruction recorded");
+            Assert.Equal(0, poste.State.DictationAudioLength);
+
+            Click(page, "InstDictButton");
+            WaitUntil(() => Shows(page, "InstDictButton", "InstructionButtonImage") && Styled(page, "RecordButton", "RecordButtonStyle") && slider.Maximum == 1, "dictation mode");
+            Click(page, "InsertOverwriteButton");
+            WaitUntil(() => Shows(page, "InsertOverwriteButton", "InsertionButtonImage"), "insertion mode");
+            Assert.Equal(VocalDirectDictationModes.Dictation, poste.State.CurrentVocalDirectDictationMode);
+            Assert.Equal(VocalDirectRecModes.Insertion, poste.State.CurrentVocalDirectRecMode);
+            foreach (var sent in new[] { "InsertOverwrite Down", "InsertOverwrite Up", "InstructionDictation Down", "InstructionDictation Up" })
+                Assert.Contains("UI : SEND : " + sent, Log);
         }
 
         [Fact]

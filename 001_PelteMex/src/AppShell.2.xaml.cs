@@ -189,9 +189,11 @@ namespace PelteMex
         private static BindingBase CreateAppThemeBinding(BindableProperty property, object light, object dark)
         {
             var extension = new AppThemeBindingExtension { Light = light, Dark = dark };
-            // The provider answers only IProvideValueTarget queries, giving the target property so
-            // the extension can build a binding without a real target object.
-            return ((IMarkupExtension<BindingBase>)extension).ProvideValue(new ThemeTargetProvider(property));
+            // The XAML provider converts the Light/Dark values; its IProvideValueTarget gives the target
+            // property so the extension can build a binding without a real target object.
+            var serviceProvider = new Xamarin.Forms.Xaml.Internals.XamlServiceProvider();
+            serviceProvider.Add(typeof(IProvideValueTarget), new ThemeTargetProvider(property));
+            return ((IMarkupExtension<BindingBase>)extension).ProvideValue(serviceProvider);
         }
 
         private sealed class ThemeTargetProvider : IServiceProvider, IProvideValueTarget

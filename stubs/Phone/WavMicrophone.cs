@@ -95,12 +95,13 @@ namespace Phone
                 var wait = next - clock.Elapsed;
                 if (wait > TimeSpan.Zero)
                     Thread.Sleep(wait);
-                if (reader != Thread.CurrentThread)
-                    break;
                 next += interval;
                 var buffer = new byte[bufferSize];
                 var count = Math.Max(0, Math.Min(bufferSize, samples.Length - position));
                 Array.Copy(samples, position, buffer, 0, count);
+                // Checked right before the hand-off: once stopped, the microphone hands on no buffer.
+                if (reader != Thread.CurrentThread)
+                    break;
                 position += count;
                 try
                 {

@@ -18,6 +18,11 @@ namespace PelteMex.Tests
 
         Element Footer => OnMain(() => (Element)CurrentShell.FlyoutFooter);
 
+        // The theme button's glyph and the flyout's background, as the shell shows them.
+        (string, object) ThemeShown() => OnMain(() => (((FontImageSource)Descendants(Footer).OfType<ImageButton>().Last().Source).Glyph, (object)CurrentShell.FlyoutBackgroundColor));
+
+        static object Resource(string key) => OnMain(() => Application.Current.Resources[key]);
+
         [Fact]
         public void Start_ShowsMicrophonePage_ThenSavedSitesAndWorkstation()
         {
@@ -46,8 +51,10 @@ namespace PelteMex.Tests
         {
             Start();
             Assert.Equal(OSAppTheme.Light, OnMain(() => Application.Current.UserAppTheme));
+            Assert.Equal(("\uf186", Resource("LightBackgroundColor")), ThemeShown());
             Tap(Descendants(Footer).OfType<ImageButton>().Last());
             Assert.Equal(OSAppTheme.Dark, OnMain(() => Application.Current.UserAppTheme));
+            Assert.Equal(("\uf185", Resource("DarkBackgroundColor")), ThemeShown());
 
             Restart();
             Assert.Equal(OSAppTheme.Dark, OnMain(() => Application.Current.UserAppTheme));

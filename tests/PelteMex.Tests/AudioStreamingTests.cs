@@ -45,7 +45,8 @@ namespace PelteMex.Tests
             WaitUntil(() => State(page) == "Enregistrement" && LevelBar(page) > 20, "recording, level bars up");
             WaitUntil(() => poste.State.DictationAudioLength >= 1000, "1 s streamed");
             Click(page, "RecordButton");
-            WaitUntil(() => State(page) == "Pause" && LevelBar(page) == 16, "recording stopped, level bars down");
+            // The length shown is the workstation's once all the audio is in, not the one of the first "Pause".
+            WaitUntil(() => State(page) == "Pause" && LevelBar(page) == 16 && Get<Slider>(page, "AudioSlider").Maximum == poste.State.DictationAudioLength, "recording stopped, level bars down, the length shown");
             var shown = OnMain(() => (Get<Slider>(page, "AudioSlider").Maximum, Get<Label>(page, "AudioDurationLabel").Text));
 
             Click(page, "NewSendButton");

@@ -50,7 +50,7 @@ namespace PelteMex.Tests
             var before = entries.Select(entry => OnMain(() => entry.Text)).ToArray();
 
             // Not Base64, then Base64 of ten fields with another marker.
-            foreach (var other in new[] { "https://www.example.org/", SiteCode("AUTRECONF", "Cabinet|dupont|127.0.0.1|5000|5001|5002|1|1|1") })
+            foreach (var other in new[] { "https://www.example.org/", SiteCode("AUTRECONF", "Cabinet|dupont|127.0.0.1|5000|5001|5002|0|0|0") })
             {
                 ShowOnCamera(other);
                 Tap(button);
@@ -59,6 +59,8 @@ namespace PelteMex.Tests
                 Answer(alert, true);
                 Assert.Equal(before, entries.Select(entry => OnMain(() => entry.Text)));
             }
+            var form = (PelteMex.ViewModels.NewSiteViewModel)page.BindingContext;
+            Assert.Equal((true, true, true), (form.CanEditName, form.CanEditProperties, form.ShowProperties));
 
             // Name locked, properties shown and locked.
             ShowOnCamera(SiteCode("VMIKSITECONF", "Cabinet|dupont|127.0.0.1|5000|5001|5002|0|1|0"));

@@ -117,7 +117,7 @@ namespace PelteMex.Tests
             Tap(ButtonOf(detail, "Sauvegarder"));
             WaitUntil(() => CurrentPage is SitesPage, "back after saving");
             var saved = SavedSites().Single(s => s.Id == "s1");
-            Assert.Equal(("Cabinet Nord", "dupont2", true, true), (saved.Name, saved.Login, saved.IsActive, saved.CanEditName));
+            Assert.Equal(("Cabinet Nord", "dupont2", true, true, "dupont2"), (saved.Name, saved.Login, saved.IsActive, saved.CanEditName, App.DefaultSite.Login));
             Assert.Equal("\uf058", FlyoutGlyphs()["Cabinet Nord (dupont2)"]);
 
             detail = OpenSite(list, "Cabinet Nord");

@@ -41,8 +41,7 @@ namespace PelteMex.Classes
         private void AudioStreamRecorder_onAudioBuffer(object sender, byte[] buffer)
         {
             OnWAVBufferReady.Invoke(this, buffer);
-            if (IsRecording)
-                OnAudioPeakChanged.Invoke(this, GetPeakMono(buffer));
+            OnAudioPeakChanged.Invoke(this, GetPeakMono(buffer));
         }
 
         public void StartRecording()

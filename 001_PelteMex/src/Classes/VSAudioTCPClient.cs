@@ -93,8 +93,6 @@ namespace PelteMex.Classes
                 {
                     lock (this)
                     {
-                        if (IsClientConnected)
-                            return true;
                         isReadyForConnection = false;
 
                         m_Client = new TCPClient(m_Config.IpAddressClient, m_Config.PortClient);

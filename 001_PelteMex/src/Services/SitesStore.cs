@@ -52,7 +52,10 @@ namespace PelteMex.Services
             newSite.CanEditProperties = oldSite.CanEditProperties;
             newSite.ShowProperties = oldSite.ShowProperties;
             if (oldSite.IsActive)
+            {
                 newSite.IsActive = true;
+                App.DefaultSite = newSite;
+            }
             sites.Remove(oldSite);
             sites.Add(newSite);
             await SaveSitesOnDevice();

@@ -90,8 +90,8 @@ namespace PelteMex.Views
 
                 var values = codeDecoded.Split('|');
 
-                // The marker is read here but only compared inside the main-thread block, so the
-                // view model flags below are already set even when the code is rejected.
+                // The marker is read here but only compared inside the main-thread block, where the
+                // view model flags are set once the code is accepted.
                 var qrCheck = values[0];
 
                 var siteName = values[1];
@@ -107,11 +107,6 @@ namespace PelteMex.Views
                 var showSiteProperties = Convert.ToBoolean(Convert.ToInt16(values[8]));
                 var editProperties = Convert.ToBoolean(Convert.ToInt16(values[9]));
 
-                var vm = (NewSiteViewModel)BindingContext;
-                vm.CanEditName = editSiteName;
-                vm.CanEditProperties = editProperties;
-                vm.ShowProperties = showSiteProperties;
-
                 // Entry and button changes must run on the UI thread, since the scan result may
                 // arrive on another thread.
                 Device.BeginInvokeOnMainThread(() =>
@@ -121,6 +116,11 @@ namespace PelteMex.Views
                         DisplayAlert("Erreur", "Le QR-Code scanné n'est pas destiné à être utilisé par cette application","OK");
                         return;
                     }
+
+                    var vm = (NewSiteViewModel)BindingContext;
+                    vm.CanEditName = editSiteName;
+                    vm.CanEditProperties = editProperties;
+                    vm.ShowProperties = showSiteProperties;
 
                     NameEntry.Text = siteName;
                     LoginEntry.Text = siteLogin;

@@ -75,7 +75,6 @@ namespace PelteMex.iOS.Services
             foreach (var buffer in buffers)
                 audioQueue.EnqueueBuffer(buffer, BufferSize, null);
             isRecording = audioQueue.Start() == AudioQueueStatus.Ok;
-            OnActiveChanged?.Invoke(this, isRecording);
 
             return isRecording;
         }
@@ -91,7 +90,6 @@ namespace PelteMex.iOS.Services
             audioQueue.Flush();
             audioQueue.Reset();
             isRecording = false;
-            OnActiveChanged?.Invoke(this, false);
         }
 
         private void QueueInputCompleted(object sender, InputCompletedEventArgs e)

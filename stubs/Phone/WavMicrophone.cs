@@ -84,33 +84,40 @@ namespace Phone
             OnActiveChanged?.Invoke(this, false);
         }
 
-        // One buffer per interval, paced on a clock so the stream keeps the file's real duration.
+        // One buffer per interval, paced on a clock so the stream keeps the file's real duration. Each is
+        // handed on from the main thread, where the app stops the recording: none comes after a stop there,
+        // not even one whose listener waited for the lock that the stopping caller held.
         void ReadAudioStream()
         {
             var interval = TimeSpan.FromSeconds(bufferSize / 2.0 / sampleRateInHz);
             var clock = Stopwatch.StartNew();
             var next = interval;
-            while (reader == Thread.CurrentThread)
+            var thread = Thread.CurrentThread;
+            while (reader == thread)
             {
                 var wait = next - clock.Elapsed;
                 if (wait > TimeSpan.Zero)
                     Thread.Sleep(wait);
                 next += interval;
-                var buffer = new byte[bufferSize];
-                var count = Math.Max(0, Math.Min(bufferSize, samples.Length - position));
-                Array.Copy(samples, position, buffer, 0, count);
-                // Checked right before the hand-off: once stopped, the microphone hands on no buffer.
-                if (reader != Thread.CurrentThread)
-                    break;
-                position += count;
-                try
-                {
-                    OnAudioBuffer?.Invoke(this, buffer);
-                }
-                catch (Exception e)
-                {
-                    OnException?.Invoke(this, e);
-                }
+                MainLoop.Post(() => HandOnBuffer(thread));
+            }
+        }
+
+        void HandOnBuffer(Thread from)
+        {
+            if (reader != from)
+                return;
+            var buffer = new byte[bufferSize];
+            var count = Math.Max(0, Math.Min(bufferSize, samples.Length - position));
+            Array.Copy(samples, position, buffer, 0, count);
+            position += count;
+            try
+            {
+                OnAudioBuffer?.Invoke(this, buffer);
+            }
+            catch (Exception e)
+            {
+                OnException?.Invoke(this, e);
             }
         }
     }

@@ -166,8 +166,18 @@ namespace PelteMex.Tests
                 .Select(content => ((IShellContentController)content).Page).OfType<AudioRecorderPage>().FirstOrDefault());
             if (recorder != null)
             {
+                // Once its attempt has stopped, the page counts as connecting for good: its delayed reconnects
+                // (2 s after another site is chosen or the proxy is lost) then wait or give up, instead of
+                // connecting the next test's workstation.
+                var connecting = RecorderField("pelteMexIsConnecting");
                 RecorderField("shouldStopPelteMexConnection").SetValue(recorder, true);
-                WaitUntil(() => !(bool)RecorderField("pelteMexIsConnecting").GetValue(recorder), "the Microphone page's connection stopped", 20);
+                WaitUntil(() =>
+                {
+                    if ((bool)connecting.GetValue(recorder))
+                        return false;
+                    connecting.SetValue(recorder, true);
+                    return true;
+                }, "the Microphone page's connection stopped", 20);
                 recorder.DisconnectPelteMex(false);
             }
             PhoneHost.Stop();

@@ -4,11 +4,11 @@ using System.Runtime.Serialization;
 namespace BridaLor
 {
 	/// <summary>
-	/// Used on every load path in this library. It admits only types from this assembly's
-	/// namespace, generic lists of those types, and Guid. Any other type name throws before it is
-	/// created.
+	/// Used on every load path in this library and on the app's network reads. It admits only
+	/// types from this assembly's namespace, generic lists of those types, and Guid. Any other type
+	/// name throws before it is created.
 	/// </summary>
-	internal sealed class AllowedTypesBinder : SerializationBinder
+	public sealed class AllowedTypesBinder : SerializationBinder
 	{
 		private static readonly string OwnPrefix = typeof(AllowedTypesBinder).Namespace + ".";
 		private static readonly string OwnAssembly = typeof(AllowedTypesBinder).Assembly.GetName().Name;

@@ -232,6 +232,47 @@ namespace PelteMex.Tests
         }
 
         [Fact]
+        public void WorkstationThenProxyLost_RetryListensToTheNewProxyLink()
+        {
+            var poste = Poste("POSTE-1");
+            var server = StartVocalDirect(poste);
+            var page = StartConnected(server, poste);
+            WaitUntil(() => Log.Contains("ConnectPelteMex() : Fin de l'exécution. Return : True"), "connection attempt ended");
+
+            poste.Stop();
+            WaitUntil(() => Info(page).StartsWith("La connexion à VocalDirect a été perdue."), "workstation lost shown");
+            server.Stop();
+            WaitUntil(() => Info(page) == "Connexion au serveur perdue." && Get<View>(page, "InfoRetryButton").IsVisible, "proxy lost shown");
+
+            server.Start();
+            var before = Log.Length;
+            OnMain(() => ((IButtonController)Get<Element>(page, "InfoRetryButton")).SendReleased());
+            WaitUntilConnected(page, "POSTE-1");
+            // The new proxy link's list reaches the app.
+            WaitUntil(() => Log.Substring(before).Contains("EVENT : VsDatingClient_ListChanged"), "the new proxy link's list handled");
+        }
+
+        [Fact]
+        public void PushToTalk_AudioServerRefusing_ShowsTheFailure_AndTheMicrophoneStaysOff()
+        {
+            var poste = Poste("POSTE-1", pushToTalk: true);
+            var server = StartVocalDirect(poste);
+            var site = SiteOf(server, "Cabinet", "bob");
+            site.AudioPort = FreePort();
+            SaveSiteAndComputer(server, poste);
+            SaveSites(site);
+            Start();
+            var page = (AudioRecorderPage)CurrentPage;
+            WaitUntilConnected(page, "POSTE-1");
+
+            Press(page, "RecordButton");
+            var alert = WaitForAlert();
+            Assert.Equal(("Echec de l'enregistrement", "Impossible d'établir la connexion avec le serveur"), (alert.Title, alert.Message));
+            Release(page, "RecordButton");
+            WaitUntil(() => State(page) == "Pause" && !DependencyService.Get<IAudioStreamRecorder>().IsRecording, "paused, the microphone off");
+        }
+
+        [Fact]
         public void AnotherSite_DropsTheLinks_AndConnectsThroughTheNewSite()
         {
             var first = Poste("POSTE-1");

@@ -8,6 +8,7 @@ using System.Text;
 using AudioTools;
 using NAudio.Codecs;
 using NAudio.Wave;
+using PelteMex.Classes;
 using Phone;
 using Xamarin.Forms;
 using Xunit;
@@ -80,6 +81,35 @@ namespace PelteMex.Tests
             Release(page, "RecordButton");
             WaitUntil(() => State(page) == "Pause" && !Microphone.IsRecording && LevelBar(page) == 16, "stopped on release, level bars down");
             Assert.True(poste.State.IsInDictation);
+        }
+
+        // The Microphone page's recorder listens to the peaks alone while nothing streams.
+        [Fact]
+        public void Recorder_ListenedForPeaksAlone_GivesThePeaks()
+        {
+            UseMicrophoneFile();
+            Start();
+            var peaks = new List<int>();
+            var recorder = OnMain(() => new VSAudioStreamRecorder());
+            recorder.OnAudioPeakChanged += (sender, peak) => { lock (peaks) peaks.Add(peak); };
+            recorder.StartRecording();
+            WaitUntil(() => { lock (peaks) return peaks.Any(peak => peak > 20); }, "the microphone's peaks");
+            recorder.StopRecording();
+        }
+
+        [Fact]
+        public void JitterBufferedRecording_ReachesTheWorkstation()
+        {
+            UseMicrophoneFile();
+            var poste = Poste("POSTE-1");
+            var server = StartVocalDirect(poste);
+            Start();
+            var client = OnMain(() => new VSAudioTCPClient());
+            client.PrepareTCPConfig("127.0.0.1", server.AudioPort, 2, 16, 1, true);
+            Assert.True(client.ConnectClient());
+            client.StartRecording();
+            WaitUntil(() => poste.State.DictationAudioLength >= 300, "audio through the jitter buffer");
+            client.DisconnectClient();
         }
 
         [Fact]

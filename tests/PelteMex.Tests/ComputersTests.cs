@@ -111,7 +111,7 @@ namespace PelteMex.Tests
         }
 
         [Fact]
-        public void ConnectionLost_PageConnectsAgain_AndTheListReturns()
+        public void ConnectionLost_PageTriesOnce_ShowsTheLoss_RetryBringsTheListBack()
         {
             var server = StartVocalDirect(BobAndAlice());
             SaveSites(SiteOf(server, "Cabinet", "bob"));
@@ -120,11 +120,15 @@ namespace PelteMex.Tests
 
             server.Stop();
             var retry = "VSDatingClient not Running -  Nouvelle tentative de connexion à [127.0.0.1:" + server.ProxyPort + "]";
-            WaitUntil(() => Log.Contains(retry), "the page connects again");
-            var before = Listed(page);
+            WaitUntil(() => page.FindByName<Label>("InfoLabel").Text == "La connexion au serveur a été perdue." && page.FindByName<View>("InfoFrame").IsVisible
+                            && page.FindByName<View>("InfoRetryButton").IsVisible, "the loss shown, with a retry button");
+            // One automatic attempt, not a loop hammering the server.
+            System.Threading.Thread.Sleep(1000);
+            Assert.Single(Log.Split('\n'), line => line.Contains(retry));
 
             server.Start();
-            WaitUntil(() => Listed(page) is var now && now.Count == 2 && !now.Intersect(before).Any(), "bob's workstations listed again");
+            OnMain(() => ((IButtonController)page.FindByName<Element>("InfoRetryButton")).SendReleased());
+            WaitUntil(() => Listed(page).Count == 2 && !page.FindByName<View>("InfoFrame").IsVisible, "bob's workstations listed again");
         }
     }
 }

@@ -2,8 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
 using BridaLor;
+using PelteMex.Classes;
 using Xunit;
 
 namespace PelteMex.Tests
@@ -59,6 +63,47 @@ namespace PelteMex.Tests
             }
 
             Assert.Throws<SerializationException>(() => VocalDirectPcInitObjList.LoadSerializedBytes(payload));
+        }
+
+        // A peer that answers the app's proxy and command clients with another type than the protocol's,
+        // and keeps the link open: each client refuses it and drops the link at once.
+        [Fact]
+        public void ForeignTypeFromThePeer_DropsTheProxyAndCommandLinks()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var peers = new List<TcpClient>();
+            void Answer() => new Thread(() =>
+            {
+                var peer = listener.AcceptTcpClient();
+                peers.Add(peer);
+                new BinaryFormatter().Serialize(peer.GetStream(), new List<string> { "PC-1" });
+            }).Start();
+            try
+            {
+                Answer();
+                var lost = new ManualResetEventSlim();
+                var proxy = new VSDatingClient("127.0.0.1", port, false, null);
+                proxy.ConnectionLost += lost.Set;
+                proxy.Start(new PelteMexInitObj(string.Empty, string.Empty, "bob"));
+                Assert.True(lost.Wait(TimeSpan.FromSeconds(5)), "proxy link dropped");
+
+                Answer();
+                string reason = null;
+                var command = new VSAudioCommand("127.0.0.1", port, false);
+                command.ConnectionLost += why => reason = why;
+                command.Start();
+                // Not the 3 s silence of a peer that sends nothing.
+                Assert.True(SpinWait.SpinUntil(() => reason != null, TimeSpan.FromSeconds(5)), "command link dropped");
+                Assert.Equal("", reason);
+                Assert.False(command.IsRunning);
+            }
+            finally
+            {
+                listener.Stop();
+                peers.ForEach(peer => peer.Close());
+            }
         }
     }
 }

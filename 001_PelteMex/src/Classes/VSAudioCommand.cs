@@ -26,7 +26,7 @@ namespace PelteMex.Classes
         private readonly int _port;
         public int _timeout = 5;
 
-        readonly BinaryFormatter biFo = new BinaryFormatter();
+        readonly BinaryFormatter biFo = new BinaryFormatter { Binder = new AllowedTypesBinder() };
 
         private TcpClient _tcpClient;
         private Thread _listenThread;
@@ -74,7 +74,10 @@ namespace PelteMex.Classes
             try
             {
                 _tcpClient.Close();
-                _listenThread.Abort();
+                // Called from the listener thread itself (after a read or write error), Stop lets the
+                // loop end on IsRunning instead of aborting the thread it runs on.
+                if (_listenThread != Thread.CurrentThread)
+                    _listenThread.Abort();
                 _listenThread = null;
                 _tcpClient = null;
             }
@@ -106,6 +109,7 @@ namespace PelteMex.Classes
                 catch (Exception exept)
                 {
                     IsRunning = false;
+                    _tcpClient?.Close();
                     throw new Exception("Une erreur à eu lieu à la connexion au serveur d'actions!" + Environment.NewLine + "Le serveur n'est pas disponible ou a refusé la connexion." + Environment.NewLine + "Veuillez SVP contacter votre administrateur système.", exept);
                 }
             }

@@ -40,8 +40,8 @@ namespace PelteMex.Classes
 
         private void AudioStreamRecorder_onAudioBuffer(object sender, byte[] buffer)
         {
-            OnWAVBufferReady.Invoke(this, buffer);
-            OnAudioPeakChanged.Invoke(this, GetPeakMono(buffer));
+            OnWAVBufferReady?.Invoke(this, buffer);
+            OnAudioPeakChanged?.Invoke(this, GetPeakMono(buffer));
         }
 
         public void StartRecording()
@@ -82,7 +82,7 @@ namespace PelteMex.Classes
                 if (AudioStreamRecorder.IsRecording)
                 {
                     AudioStreamRecorder.StopRecording();
-                    OnAudioPeakChanged.Invoke(this, 1);
+                    OnAudioPeakChanged?.Invoke(this, 1);
                 }
             }
             catch (Exception exception)

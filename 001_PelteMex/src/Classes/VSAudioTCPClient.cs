@@ -110,6 +110,7 @@ namespace PelteMex.Classes
             catch (Exception exception)
             {
                 m_Client = null;
+                isReadyForConnection = true;
                 Console.WriteLine(exception.Message);
             }
             return false;
@@ -384,8 +385,9 @@ namespace PelteMex.Classes
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                Console.WriteLine("ERR : OnDataReceivedFromSoundcard_Client() : " + exception.Message);
             }
         }
         private void InitJitterBufferClientRecording()

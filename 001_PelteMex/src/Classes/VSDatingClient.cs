@@ -18,7 +18,7 @@ namespace PelteMex.Classes
         public bool IsRunning;
 
         private PelteMexInitObj pelteMexInitObjToSend;
-        private readonly BinaryFormatter biFo = new BinaryFormatter();
+        private readonly BinaryFormatter biFo = new BinaryFormatter { Binder = new AllowedTypesBinder() };
         private bool isConnected = false;
         public string Adress => _adress;
         public int Port => _port;
@@ -60,7 +60,10 @@ namespace PelteMex.Classes
             {
 
                 _tcpClient.Close();
-                _listenThread.Abort();
+                // Called from the listener thread itself (after a read or write error), Stop lets the
+                // loop end on IsRunning instead of aborting the thread it runs on.
+                if (_listenThread != Thread.CurrentThread)
+                    _listenThread.Abort();
                 _listenThread = null;
                 _tcpClient = null;
                 this.pelteMexInitObjToSend = null;
@@ -99,6 +102,7 @@ namespace PelteMex.Classes
                 catch (Exception exception)
                 {
                     IsRunning = false;
+                    _tcpClient?.Close();
                     throw new Exception("Une erreur à eu lieu à la connexion au serveur de proxy!" + Environment.NewLine +
                                         "Le serveur n'est pas disponible ou a refusé la connexion." + Environment.NewLine +
                                         "Veuillez SVP contacter votre administrateur système.", exception);

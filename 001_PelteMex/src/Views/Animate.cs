@@ -13,26 +13,29 @@ namespace PelteMex.Views
         public Animate(Image image, uint length = 25)
         {
             if (isInitialized) return;
+            var app = Application.Current;
             animationThread = new Thread(async () =>
             {
                 isInitialized = true;
-                while (true)
+                while (Application.Current == app)
                 {
                     // Twenty steps of 18 degrees make one full turn; when rotation is off the
-                    // image snaps back to 0.
+                    // image snaps back to 0. The image is changed on the main thread only.
                     for (int i = 1; i <= 20; i++)
                     {
                         if (rotationActivated == false)
                         {
-                            image.Rotation = 0;
+                            if (image.Rotation != 0)
+                                Device.BeginInvokeOnMainThread(() => image.Rotation = 0);
                             break;
                         }
                         if (image.Rotation >= 360)
-                            image.Rotation = 0;
+                            Device.BeginInvokeOnMainThread(() => image.Rotation = 0);
 
-                        await image.RotateTo(i * 18, length, Easing.Linear);
+                        await Device.InvokeOnMainThreadAsync(() => image.RotateTo(i * 18, length, Easing.Linear));
                     }
-                    // The outer loop never exits, so the thread lives as long as the process.
+                    // The outer loop ends once another App has replaced the one the image's page
+                    // belongs to, which lets the image go.
                     Thread.Sleep(10);
                 }
             });

@@ -256,15 +256,15 @@ namespace PelteMex.Views
                                     playerJitterValue, 16, 1, playerJitterEnabled);
                                 // ConnectClient runs on a worker task and is waited for at most 6
                                 // seconds, so a hung connect cannot block this handler
-                                // indefinitely. On timeout the client is forced down and marked
-                                // ready again, so the next RecordingAsked can retry.
+                                // indefinitely. On timeout or a failed connect the client is forced
+                                // down and marked ready again, so the next Record press can retry.
                                 Task<bool> task = Task.Run(() =>
                                 {
                                     return vsAudioTCPClient.ConnectClient();
                                 });
 
                                 bool res = task.Wait(TimeSpan.FromSeconds(6));
-                                if (!res)
+                                if (!res || !vsAudioTCPClient.IsClientConnected)
                                 {
                                     try
                                     {
@@ -281,10 +281,9 @@ namespace PelteMex.Views
                                         RecordingPauseMode();
                                     });
 
-                                    // Leaving the switch here also skips the state assignment at
-                                    // the end. The page keeps its previous state, so a repeated
-                                    // RecordingAsked from the workstation is treated as a new
-                                    // transition.
+                                    // Leaving the switch here still records the state at the end,
+                                    // so the RecordingAsked updates that follow while the workstation
+                                    // waits start no new attempt: the next Record press does.
                                     break;
                                 }
                             }
@@ -292,8 +291,7 @@ namespace PelteMex.Views
                             try
                             {
                                 // If starting the recording fails, the page shows the same error
-                                // as a connection failure and leaves through the same early break,
-                                // again without recording the new state.
+                                // as a connection failure and leaves the switch the same way.
                                 vsAudioTCPClient.StartRecording(true, 3000);
                             }
                             catch
@@ -403,8 +401,8 @@ namespace PelteMex.Views
                             });
                             break;
                     }
-                    // The new state is recorded only when its case ran to the end. The early
-                    // breaks in RecordingAsked skip this line on purpose.
+                    // The new state is recorded after its case, a failed RecordingAsked included,
+                    // so a repeat of the same state starts nothing again.
                     pelteMexActionsObj_client.CurrentVocalDirectState = pelteMexActionsObj.CurrentVocalDirectState;
                 }
             }

@@ -442,8 +442,8 @@ namespace PelteMex.Views
                         Console.WriteLine( "UI : INFO :Lancement de l'enregistrement (push-to-talk)" );
                         vsAudioTCPClient.PrepareTCPConfig( App.DefaultComputer.VocalDirectPcIP , App.DefaultSite.AudioPort , playerJitterValue , isPassthrough: playerJitterEnabled );
                         // Simulation d'un TrySomething
-                        // On essaye d'établir la connexion, et si au bout de 6 secondes on a rien, on annule tout
-                        if( !Task.Run( ( ) => vsAudioTCPClient.ConnectClient( ) ).Wait( TimeSpan.FromSeconds( 6 ) ) )
+                        // On essaye d'établir la connexion, et si au bout de 6 secondes on a rien ou un refus, on annule tout
+                        if( !Task.Run( ( ) => vsAudioTCPClient.ConnectClient( ) ).Wait( TimeSpan.FromSeconds( 6 ) ) || !vsAudioTCPClient.IsClientConnected )
                         {
                             // On essaye de se déconnecter par sécurité
                             try
@@ -491,11 +491,16 @@ namespace PelteMex.Views
                     }
                     else
                     {
-                        // Not connected and not ready: nothing is recorded and the handler leaves,
-                        // while the Record Down command has already been sent above.
+                        // Not connected and not ready: nothing is recorded, the layout goes back to
+                        // pause and the handler leaves, while the Record Down command has already
+                        // been sent above.
                         if( !vsAudioTCPClient.IsClientConnected && !vsAudioTCPClient.IsReadyForConnection && !vsAudioTCPClient.IsRecording )
                         {
                             Console.WriteLine( "UI : INFO :Annulé - Le serveur audio n'est pas prêt" );
+                            Device.BeginInvokeOnMainThread( ( ) =>
+                            {
+                                RecordingPauseMode( );
+                            } );
                             return;
                         }
                         else
@@ -583,8 +588,8 @@ namespace PelteMex.Views
                             Console.WriteLine( "UI : INFO :Lancement de l'enregistrement (standard)" );
                             vsAudioTCPClient.PrepareTCPConfig( App.DefaultComputer.VocalDirectPcIP , App.DefaultSite.AudioPort , playerJitterValue , isPassthrough: playerJitterEnabled );
                             // Simulation d'un TrySomething
-                            // On essaye d'établir la connexion, et si au bout de 6 secondes on a rien, on annule tout
-                            if( !Task.Run( ( ) => vsAudioTCPClient.ConnectClient( ) ).Wait( TimeSpan.FromSeconds( 6 ) ) )
+                            // On essaye d'établir la connexion, et si au bout de 6 secondes on a rien ou un refus, on annule tout
+                            if( !Task.Run( ( ) => vsAudioTCPClient.ConnectClient( ) ).Wait( TimeSpan.FromSeconds( 6 ) ) || !vsAudioTCPClient.IsClientConnected )
                             {
                                 // On essaye de se déconnecter par sécurité
                                 try

@@ -48,6 +48,14 @@ namespace PelteMex.Views
 
         protected override void OnDisappearing()
         {
+            // A hidden page no longer reacts to messages; OnAppearing subscribes again.
+            MessagingCenter.Unsubscribe<object, int>(this, "AudioPeakChanged");
+            MessagingCenter.Unsubscribe<object>(this, "RecordFailed");
+            MessagingCenter.Unsubscribe<object, PelteMexActionsObj>(this, "StateChanged");
+            MessagingCenter.Unsubscribe<object>(this, "Notification");
+            MessagingCenter.Unsubscribe<object, string>(this, "ConnectionLost");
+            MessagingCenter.Unsubscribe<object, ConnectionRefusedState>(this, "ConnectionRefused");
+            MessagingCenter.Unsubscribe<object>(this, "DatingConnectionLost");
             base.OnDisappearing();
         }
         #endregion
@@ -55,8 +63,7 @@ namespace PelteMex.Views
         #region .Gestion messenging V Center
         /// <summary>
         /// Wires this page to the messages sent by the recorder and the computer link. The page is
-        /// registered as subscriber, so the handlers stay attached after the page disappears, since
-        /// OnDisappearing does not unsubscribe.
+        /// registered as subscriber until it disappears: OnDisappearing unsubscribes.
         /// </summary>
         private void LoadMessagingCenter()
         {
@@ -489,19 +496,17 @@ namespace PelteMex.Views
 
         #region .Gestion mode enregistrement audio
         /// <summary>
-        /// Controls and info box are shown or hidden together; any mode that calls this after
-        /// ShowInfosOverlay has its overlay choice replaced by the value passed here.
+        /// Shows or hides the controls; the info box is left to ShowInfosOverlay, so a mode that
+        /// calls this after ShowInfosOverlay keeps its overlay choice.
         /// </summary>
         void ControlMode(bool show)
         {
             ControlLayout.IsVisible = show;
-            InfosBox.IsVisible = show;
         }
 
         void InitialMode(bool hideInfoOverlay = true)
         {
             // Takes the inverse of the flag, so the default true hides the overlay.
-            // ControlMode(true) on the next line then shows InfosBox again anyway.
             ShowInfosOverlay(!hideInfoOverlay);
             ControlMode(true);
             MultiRecordButton.IsEnabled = false;
@@ -657,7 +662,7 @@ namespace PelteMex.Views
             {
                 AnimationState = EAnimationState.AnimationNeededLow;
             }
-            IsInDictationMode(true);
+            IsInDictationMode(false);
 
             RecordButton.IsEnabled = true;
             MultiRecordButton.IsEnabled = true;

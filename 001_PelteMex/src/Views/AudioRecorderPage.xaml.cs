@@ -404,7 +404,9 @@ namespace PelteMex.Views
                     App.VSDatingClient = new VSDatingClient(hostname, serverPort, true, new PelteMexInitObj(string.Empty, string.Empty, App.DefaultSite.Login.ToLower()));
                     // The attach flags guard against adding the same handler twice. The
                     // list-changed flag lives on App, so any code that detaches the handler must
-                    // also reset that flag.
+                    // also reset that flag. A new client has no handler yet: the flags of the one
+                    // it replaces (e.g. stopped by itself after a lost connection) are reset.
+                    App.VSDatingClientListChangedEventAttached = vsDatingClientconnectionLostEventAttached = false;
                     if (!App.VSDatingClientListChangedEventAttached)
                     {
                         App.VSDatingClient.ListChanged += App.VSDatingClient_ListChanged;

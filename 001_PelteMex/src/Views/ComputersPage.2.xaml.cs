@@ -20,10 +20,11 @@ namespace PelteMex.Views
 		public ComputersPage(bool showBackButton = true)
 		{
 			// The view model is created before InitializeComponent so it exists when StopBrowse
-			// runs, even if the binding context is never replaced.
+			// runs, and it becomes the binding context once the page is built.
 			viewModel = new ComputersViewModel(showBackButton);
 
 			InitializeComponent();
+			BindingContext = viewModel;
 		}
 
 		protected override void OnAppearing()

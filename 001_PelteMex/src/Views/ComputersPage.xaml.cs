@@ -408,6 +408,8 @@ namespace PelteMex.Views
 
                         this.SetEmptyMessage("Tentative de connexion au serveur", "Veuillez patienter...", Color.Orange);
                     }
+                    else
+                        return false;
 
                 }
             }
@@ -430,9 +432,8 @@ namespace PelteMex.Views
                     System.Console.WriteLine("VsDatingClient_ConnectionLost : Perte de connexion, tentative de reconnexion automatique dans 1s");
 
                     Thread.Sleep(1000);
-                    // With autoReconnect false a failed attempt has no countdown and the while
-                    // loop tries again. A false result therefore comes only after shouldReconnect
-                    // was cleared.
+                    // With autoReconnect false a failed attempt returns false at once, with no
+                    // countdown and no further try: the user is told and can retry.
                     if (!await ConnectVSDatingClient(false))
                     {
                         System.Console.WriteLine("VsDatingClient_ConnectionLost : La tentative de reconnexion auto échouée, notification de l'utilisateur...");
@@ -508,6 +509,7 @@ namespace PelteMex.Views
                     catch(Exception e)
                     {
                         System.Console.WriteLine("UpdatePCList() : Exception levée au nettoyage de la liste : " + e.Message);
+                        this.listBusy = false;
                         continue;
                     }
 

@@ -61,10 +61,9 @@ namespace PelteMex.Views
             catch (Exception error)
             {
                 //there was a problem scanning
+                // The alert is the whole answer: rethrown from an async void handler, the error
+                // would reach the synchronization context and end the app.
                 await DisplayAlert("Erreur lors de la tentative de scan :", error.Message, "OK");
-                // Rethrowing from an async void handler lets the error reach the synchronization
-                // context after the alert.
-                throw;
             }
         }
 

@@ -42,8 +42,9 @@ namespace PelteMex.Views
 					scanPage.PauseAnalysis();
 
 					Navigation.PopModalAsync();
-					// The page is created with the scanned text as its name but is never pushed.
+					// The page is created with the scanned text as its name and shown.
 					NewSitePage site = new NewSitePage(result.Text);
+					Navigation.PushAsync(site);
 
 				});
 			Navigation.PushModalAsync(scanPage);

@@ -23,9 +23,9 @@ namespace PelteMex.Views
             }
             catch (Exception ex)
             {
+                // The alert is the whole answer: rethrown from an event handler, the exception
+                // would end the app.
                 DisplayAlert("Erreur lors de la tentative de scan :", ex.Message, "OK");
-                // After the alert is shown, the exception is rethrown to the caller.
-                throw;
             }
            
            

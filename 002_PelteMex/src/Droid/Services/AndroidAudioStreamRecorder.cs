@@ -68,15 +68,16 @@ namespace PelteMex.Droid.Services
 				isRecording = true;
 			}
 
-			return false;
+			return isRecording;
 		}
 
 		public void StopRecording()
 		{
 			Console.WriteLine("DROID : CALL : StopRecording()");
 			endRecording = true;
-			// This gives the reader thread time to see the flag and return before the caller goes
-			// on.
+			// Stopping the recorder ends the blocking reads, and this gives the reader thread time
+			// to see the flag and return before the caller goes on.
+			audioRecorder?.Stop();
 			Thread.Sleep(200);
 		}
 
@@ -104,8 +105,10 @@ namespace PelteMex.Droid.Services
 				}
 				catch (Exception e)
 				{
-					OnException(this, e);
+					OnException?.Invoke(this, e);
 				}
+				// A failed read (an error code, or no recorder any more) ends the reader as a stop does.
+				endRecording = true;
 			}
 		}
 	}

@@ -273,7 +273,8 @@ namespace PelteMex.Classes
             }
             catch (Exception)
             {
-                m_SequenceNumber = 0;
+                // Past 65535 this packet keeps the sequence number 0, so the count goes on from 1.
+                m_SequenceNumber = 1;
             }
 
             try

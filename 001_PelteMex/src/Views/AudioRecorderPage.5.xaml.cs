@@ -18,6 +18,7 @@ namespace PelteMex.Views
         readonly VSAudioTCPClient vsAudioTCPClient = new VSAudioTCPClient();
         readonly Animate animateInfoImage;
         bool pelteMexIsConnecting, vsDatingProxyIsConnecting, vsAudioCommandIsConnecting, shouldStopPelteMexConnection;
+        readonly object connectPelteMexLock = new object();
         bool vsDatingClientconnectionLostEventAttached, lockAudioPosition, actionAlreadyPending, loaded;
         DateTime lastActionTimeSpan = DateTime.MinValue;
         string selectedComputerId = string.Empty;

@@ -25,39 +25,44 @@ namespace PelteMex.Views
         {
             Console.WriteLine("ConnectPelteMex({0}, {1}, {2}, {3}, {4})", connectDatingProxy, connectAudioCommand, autoReconnectDatingProxy, autoReconnectAudioCommand, stopActualConnectionBeforeTry);
             bool result = true;
-            // Any attempt still running, whether this method or either connect helper, is either
-            // cancelled and awaited or left alone, depending on stopActualConnectionBeforeTry.
-            // This wait blocks with Thread.Sleep, so callers must run this method off the main
-            // thread. The overlay updates below are posted to the main thread and could not run
-            // while it is blocked.
-            if (pelteMexIsConnecting || vsDatingProxyIsConnecting || vsAudioCommandIsConnecting)
+            // The check and the claim of pelteMexIsConnecting are made under one lock, so two
+            // callers at the same moment cannot both find no attempt running and both connect.
+            lock (connectPelteMexLock)
             {
-                Console.WriteLine("ConnectPelteMex() : Une tentative est déjà en cours d'exécution");
-                if (stopActualConnectionBeforeTry)
+                // Any attempt still running, whether this method or either connect helper, is either
+                // cancelled and awaited or left alone, depending on stopActualConnectionBeforeTry.
+                // This wait blocks with Thread.Sleep, so callers must run this method off the main
+                // thread. The overlay updates below are posted to the main thread and could not run
+                // while it is blocked.
+                if (pelteMexIsConnecting || vsDatingProxyIsConnecting || vsAudioCommandIsConnecting)
                 {
-                    Console.WriteLine("ConnectPelteMex() : Demande d'arrêt de la tentative en cours");
-                    shouldStopPelteMexConnection = true;
-                    Thread.Sleep(500);
-                    while (pelteMexIsConnecting || vsDatingProxyIsConnecting || vsAudioCommandIsConnecting)
+                    Console.WriteLine("ConnectPelteMex() : Une tentative est déjà en cours d'exécution");
+                    if (stopActualConnectionBeforeTry)
                     {
-                        // The stop request is set again on every pass. The running attempt keeps
-                        // polling it until it clears pelteMexIsConnecting, and this loop only
-                        // ends once all three connecting flags are false.
+                        Console.WriteLine("ConnectPelteMex() : Demande d'arrêt de la tentative en cours");
                         shouldStopPelteMexConnection = true;
                         Thread.Sleep(500);
+                        while (pelteMexIsConnecting || vsDatingProxyIsConnecting || vsAudioCommandIsConnecting)
+                        {
+                            // The stop request is set again on every pass. The running attempt keeps
+                            // polling it until it clears pelteMexIsConnecting, and this loop only
+                            // ends once all three connecting flags are false.
+                            shouldStopPelteMexConnection = true;
+                            Thread.Sleep(500);
+                        }
+                        Console.WriteLine("ConnectPelteMex() : La tentative en cours a été arrêtée");
                     }
-                    Console.WriteLine("ConnectPelteMex() : La tentative en cours a été arrêtée");
+                    else
+                    {
+                        Console.WriteLine("ConnectPelteMex() : Priorité faible face à la tentative en cours. Abandon.");
+                        result = false;
+                        return result;
+                    }
                 }
-                else
-                {
-                    Console.WriteLine("ConnectPelteMex() : Priorité faible face à la tentative en cours. Abandon.");
-                    result = false;
-                    return result;
-                }
-            }
 
-            Console.WriteLine("ConnectPelteMex() : Démarrage de la connexion");
-            pelteMexIsConnecting = true;
+                Console.WriteLine("ConnectPelteMex() : Démarrage de la connexion");
+                pelteMexIsConnecting = true;
+            }
             // The stop flag is cleared only after the earlier attempt has ended. If it were
             // cleared earlier, that attempt would miss it; if it were not cleared at all, this new
             // attempt would cancel itself at its first check.

@@ -126,8 +126,8 @@ namespace PelteMex.Views
 		void SetInfosOverlayProperties(string iconGlyph, Color lightGlyphColor, Color darkGlyphColor, string text, bool retryBoutonVisible = false)
 		{
 			InfoIconGlyph.Glyph = iconGlyph;
-			InfoIconGlyph.GlyphColor = lightGlyphColor;
-			InfoIconGlyph.BackgroundColor = darkGlyphColor;
+			// The glyph takes the colour of the current theme, light or dark.
+			InfoIconGlyph.GlyphColor = Application.Current.RequestedTheme == OSAppTheme.Dark ? darkGlyphColor : lightGlyphColor;
 			InfoIconGlyph.Proportion = 65;
 			InfoLine1.Text = text;
 			if (retryBoutonVisible)
@@ -146,7 +146,7 @@ namespace PelteMex.Views
 		}
 		void SetInfosOverlayProperties(string text, bool retryBoutonVisible = false)
 		{
-			// An empty glyph shows text only, in white on black.
+			// An empty glyph shows text only.
 			SetInfosOverlayProperties("", Color.White, Color.Black, text, retryBoutonVisible);
 		}
 

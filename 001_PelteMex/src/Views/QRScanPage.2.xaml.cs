@@ -34,19 +34,20 @@ namespace PelteMex.Views
 			// The result comes from the scanner's thread, so the work is moved to the main thread
 			// before touching navigation.
 			scanPage.OnScanResult += (result) =>
+			{
+				// Scanning and analysis are paused on the scanner's thread, before the move, so no
+				// later frame queues a second result and the modal stack is popped once.
+				scanPage.IsScanning = false;
+				scanPage.PauseAnalysis();
 				Device.BeginInvokeOnMainThread(() =>
 				{
-					// Scanning and analysis are paused first so no further result arrives while
-					// the page is being closed.
-					scanPage.IsScanning = false;
-					scanPage.PauseAnalysis();
-
 					Navigation.PopModalAsync();
 					// The page is created with the scanned text as its name and shown.
 					NewSitePage site = new NewSitePage(result.Text);
 					Navigation.PushAsync(site);
 
 				});
+			};
 			Navigation.PushModalAsync(scanPage);
 		}
 

@@ -1,4 +1,4 @@
-// Issue 3: the app's start on the stand-in phone (shell, saved sites and workstation), its theme
+// The app's start on the stand-in phone (shell, saved sites and workstation), its theme
 // switch and its About page.
 using System.IO;
 using System.Linq;

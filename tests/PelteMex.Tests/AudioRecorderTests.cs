@@ -1,4 +1,4 @@
-// Issue 7: the Microphone page (AudioRecorderPage) against the stand-in workstation: connecting, the
+// The Microphone page (AudioRecorderPage) against the stand-in workstation: connecting, the
 // remote-control buttons and the states they bring, the refusals, the lost link and another site.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Issue 8: the phone's microphone streamed from the Microphone page to the stand-in workstation as µ-law
+// The phone's microphone streamed from the Microphone page to the stand-in workstation as µ-law
 // RTP over TCP, and the rules it rests on (the framing protocol and the µ-law encoding of AudioTools).
 using System;
 using System.Collections.Generic;

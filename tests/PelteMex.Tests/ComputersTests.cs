@@ -1,4 +1,4 @@
-// Issue 6: the workstation list (ComputersPage) of the active site's login, from the stand-in
+// The workstation list (ComputersPage) of the active site's login, from the stand-in
 // workstation's proxy: listing, choosing one, and the connection lost and back.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Issue 9: a site added by scanning its QR code in NewSitePage, and the QRScanPage screen, with the
+// A site added by scanning its QR code in NewSitePage, and the QRScanPage screen, with the
 // camera stand-in showing QR codes made here by ZXing.Net's writer.
 using System;
 using System.Collections.Generic;

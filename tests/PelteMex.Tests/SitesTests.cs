@@ -1,4 +1,4 @@
-// Issue 4: the sites, through the pages as the shell opens them: the list, adding by hand or from a
+// The sites, through the pages as the shell opens them: the list, adding by hand or from a
 // .vconf file, editing and deleting, and choosing the active site in the flyout.
 using System;
 using System.Collections.Generic;

@@ -266,12 +266,12 @@ namespace BridaLor
 		/// The output is not compressed, unlike PelteMexActionsObjParent.SerializeToBytes. The
 		/// matching LoadSerializedBytes must therefore be used, not the parent's.
 		/// </summary>
-		public static byte[] SerializeToBytes(PelteMexActionsObj gje)
+		public static byte[] SerializeToBytes(PelteMexActionsObj pelteMexActionsObj)
 		{
 			using (var ms = new System.IO.MemoryStream())
 			{
 				var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-				formatter.Serialize(ms, gje);
+				formatter.Serialize(ms, pelteMexActionsObj);
 				return ms.ToArray();
 			}
 
@@ -331,7 +331,7 @@ namespace BridaLor
 
 		}
 
-		public static byte[] SerializeToBytes(PelteMexActionsObjParent gje)
+		public static byte[] SerializeToBytes(PelteMexActionsObjParent pelteMexActionsObjParent)
 		{
 			using (var ms = new System.IO.MemoryStream())
 			{
@@ -341,7 +341,7 @@ namespace BridaLor
 				using (var zs = new System.IO.Compression.GZipStream(ms, System.IO.Compression.CompressionMode.Compress))
 				{
 					var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-					formatter.Serialize(zs, gje);
+					formatter.Serialize(zs, pelteMexActionsObjParent);
 				
 
 				}

@@ -58,12 +58,12 @@ namespace BridaLor
 		}
 
 
-		public static byte[] SerializeToBytes(PelteMexInitObj gje)
+		public static byte[] SerializeToBytes(PelteMexInitObj pelteMexInitObj)
 		{
 			using (var ms = new System.IO.MemoryStream())
 			{
 				var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-				formatter.Serialize(ms, gje);
+				formatter.Serialize(ms, pelteMexInitObj);
 				return ms.ToArray();
 			}
 
@@ -129,12 +129,12 @@ namespace BridaLor
 		}
 
 
-		public static byte[] SerializeToBytes(PelteMexInitObjList gje)
+		public static byte[] SerializeToBytes(PelteMexInitObjList pelteMexInitObjList)
 		{
 			using (var ms = new System.IO.MemoryStream())
 			{
 				var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-				formatter.Serialize(ms, gje);
+				formatter.Serialize(ms, pelteMexInitObjList);
 				return ms.ToArray();
 			}
 

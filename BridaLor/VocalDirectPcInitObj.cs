@@ -61,12 +61,12 @@ namespace BridaLor
 		}
 
 
-		public static byte[] SerializeToBytes(VocalDirectPcInitObj gje)
+		public static byte[] SerializeToBytes(VocalDirectPcInitObj vocalDirectPcInitObj)
 		{
 			using (var ms = new System.IO.MemoryStream())
 			{
 				var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-				formatter.Serialize(ms, gje);
+				formatter.Serialize(ms, vocalDirectPcInitObj);
 				return ms.ToArray();
 			}
 
@@ -146,12 +146,12 @@ namespace BridaLor
 		}
 
 
-		public static byte[] SerializeToBytes(VocalDirectPcInitObjList gje)
+		public static byte[] SerializeToBytes(VocalDirectPcInitObjList vocalDirectPcInitObjList)
 		{
 			using (var ms = new System.IO.MemoryStream())
 			{
 				var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-				formatter.Serialize(ms, gje);
+				formatter.Serialize(ms, vocalDirectPcInitObjList);
 				return ms.ToArray();
 			}
 

@@ -21,7 +21,7 @@ namespace PelteMex.Classes
             return statut;
         }
 
-        public static bool CheckiWifi()
+        public static bool CheckWifi()
         {
             bool statut = false;
 

@@ -26,7 +26,7 @@ namespace PelteMex.Classes
         private readonly int _port;
         public int _timeout = 5;
 
-        readonly BinaryFormatter biFo = new BinaryFormatter { Binder = new AllowedTypesBinder() };
+        readonly BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new AllowedTypesBinder() };
 
         private TcpClient _tcpClient;
         private Thread _listenThread;
@@ -106,11 +106,11 @@ namespace PelteMex.Classes
                     _listenThread = new Thread(new ThreadStart(ListenForMessage));
                     _listenThread.Start();
                 }
-                catch (Exception exept)
+                catch (Exception exception)
                 {
                     IsRunning = false;
                     _tcpClient?.Close();
-                    throw new Exception("Une erreur à eu lieu à la connexion au serveur d'actions!" + Environment.NewLine + "Le serveur n'est pas disponible ou a refusé la connexion." + Environment.NewLine + "Veuillez SVP contacter votre administrateur système.", exept);
+                    throw new Exception("Une erreur à eu lieu à la connexion au serveur d'actions!" + Environment.NewLine + "Le serveur n'est pas disponible ou a refusé la connexion." + Environment.NewLine + "Veuillez SVP contacter votre administrateur système.", exception);
                 }
             }
         }
@@ -161,7 +161,7 @@ namespace PelteMex.Classes
                                             sendobj = queue.Dequeue();
                                         }
                                     }
-                                    biFo.Serialize(_tcpClient.GetStream(), new PelteMexActionsObjParent(sendobj));
+                                    binaryFormatter.Serialize(_tcpClient.GetStream(), new PelteMexActionsObjParent(sendobj));
                                 }
                                 catch (Exception ex)
                                 {
@@ -177,7 +177,7 @@ namespace PelteMex.Classes
 
                         try
                         {
-                            PelteMexActionsObjParent pelteMexActionsObjParent = (PelteMexActionsObjParent)biFo.Deserialize(_tcpClient.GetStream());
+                            PelteMexActionsObjParent pelteMexActionsObjParent = (PelteMexActionsObjParent)binaryFormatter.Deserialize(_tcpClient.GetStream());
 
                             if (pelteMexActionsObjParent.ChildAction != null)
                             {
@@ -256,7 +256,7 @@ namespace PelteMex.Classes
 
             using (MemoryStream memoryStream = new MemoryStream())
             {
-                biFo.Serialize(memoryStream, obj);
+                binaryFormatter.Serialize(memoryStream, obj);
                 taille = memoryStream.ToArray().Length;
             }
 

@@ -10,7 +10,7 @@ namespace PelteMex.Classes
     {
         private TCPClient m_Client;
         private TcpConfiguration m_Config;
-        private Protocol m_PrototolClient;
+        private Protocol m_ProtocolClient;
         private Encoding m_Encoding;
         private long m_TimeStamp;
 
@@ -167,15 +167,15 @@ namespace PelteMex.Classes
         private void InitializeTCPClientProperties()
         {
             m_Config = new TcpConfiguration();
-            m_PrototolClient = new Protocol(ProtocolTypes.LH, Encoding.Default);
+            m_ProtocolClient = new Protocol(ProtocolTypes.LH, Encoding.Default);
             m_Encoding = Encoding.UTF8;
 
         }
         private void InitProtocolClient()
         {
-            if (m_PrototolClient != null)
+            if (m_ProtocolClient != null)
             {
-                m_PrototolClient.DataComplete += OnProtocolClient_DataComplete;
+                m_ProtocolClient.DataComplete += OnProtocolClient_DataComplete;
             }
         }
 
@@ -242,7 +242,7 @@ namespace PelteMex.Classes
         {
             try
             {
-                m_PrototolClient?.Receive_LH(client, bytes);
+                m_ProtocolClient?.Receive_LH(client, bytes);
             }
             catch (Exception exception)
             {
@@ -381,7 +381,7 @@ namespace PelteMex.Classes
                         else
                         {
                             byte[] sendData = ToRTPData(data, m_Config.BitsPerSampleClient, m_Config.ChannelsClient);
-                            m_Client.Send(m_PrototolClient.ToBytes(sendData));
+                            m_Client.Send(m_ProtocolClient.ToBytes(sendData));
                         }
                     }
                 }
@@ -406,7 +406,7 @@ namespace PelteMex.Classes
                 if (rtp != null && m_Client != null && rtp.Data != null && rtp.Data.Length > 0 && IsClientConnected)
                 {
                     byte[] data = rtp.ToBytes();
-                    m_Client.Send(m_PrototolClient.ToBytes(data));
+                    m_Client.Send(m_ProtocolClient.ToBytes(data));
                 }
 
             }

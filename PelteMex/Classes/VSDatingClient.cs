@@ -18,7 +18,7 @@ namespace PelteMex.Classes
         public bool IsRunning;
 
         private PelteMexInitObj pelteMexInitObjToSend;
-        private readonly BinaryFormatter biFo = new BinaryFormatter { Binder = new AllowedTypesBinder() };
+        private readonly BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new AllowedTypesBinder() };
         private bool isConnected = false;
         public string Adress => _adress;
         public int Port => _port;
@@ -135,9 +135,9 @@ namespace PelteMex.Classes
                     }
 
                 }
-                catch (Exception UnExpectctedException)
+                catch (Exception unexpectedException)
                 {
-                    Console.WriteLine("VSDatingClient : Exception levée - Fermeture de la boucle inattendue : HR :" + UnExpectctedException.HResult + " - Message : " + UnExpectctedException.Message);
+                    Console.WriteLine("VSDatingClient : Exception levée - Fermeture de la boucle inattendue : HR :" + unexpectedException.HResult + " - Message : " + unexpectedException.Message);
                     ConnectionLost?.Invoke();
                     Stop();
                     break;
@@ -164,11 +164,11 @@ namespace PelteMex.Classes
                 {
                     if (!isConnected)
                     {
-                        biFo.Serialize(_tcpClient.GetStream(), pelteMexInitObjToSend);
+                        binaryFormatter.Serialize(_tcpClient.GetStream(), pelteMexInitObjToSend);
                     }
                     else
                     {
-                        biFo.Serialize(_tcpClient.GetStream(), new PelteMexInitObj(null, null, null));
+                        binaryFormatter.Serialize(_tcpClient.GetStream(), new PelteMexInitObj(null, null, null));
                     }
                 }
                 return true;
@@ -188,7 +188,7 @@ namespace PelteMex.Classes
         {
             try
             {
-                var datingClientVPIListObj = (VocalDirectPcInitObjList)biFo.Deserialize(_tcpClient.GetStream());
+                var datingClientVPIListObj = (VocalDirectPcInitObjList)binaryFormatter.Deserialize(_tcpClient.GetStream());
 
                 if (datingClientVPIListObj != null)
                 {

@@ -40,7 +40,7 @@ namespace PelteMex.Views
                     {
                         // Called inside the lock and before the button field is changed. Each
                         // handler keeps this order.
-                        VsAudioCommand_Nonification();
+                        ResetButtonStates();
                         pelteMexActionsObj_client.FastRewind = PelteMexActionsObj.VocalDirectButtonStates.Up;
                         vsAudioCommand.SendAction(pelteMexActionsObj_client);
                     }
@@ -84,7 +84,7 @@ namespace PelteMex.Views
                 {
                     lock (pelteMexActionsObj_client)
                     {
-                        VsAudioCommand_Nonification();
+                        ResetButtonStates();
                         // The field stays at Down until the matching release handler sets it to
                         // Up. If the release is dropped by the pending check or the NotReady
                         // check, the next SendAction for any button still carries Down here.
@@ -122,7 +122,7 @@ namespace PelteMex.Views
                 {
                     lock (pelteMexActionsObj_client)
                     {
-                        VsAudioCommand_Nonification();
+                        ResetButtonStates();
                         pelteMexActionsObj_client.PlayPause = PelteMexActionsObj.VocalDirectButtonStates.Up;
                         vsAudioCommand.SendAction(pelteMexActionsObj_client);
                     }
@@ -161,7 +161,7 @@ namespace PelteMex.Views
                 {
                     lock (pelteMexActionsObj_client)
                     {
-                        VsAudioCommand_Nonification();
+                        ResetButtonStates();
                         pelteMexActionsObj_client.FastForward = PelteMexActionsObj.VocalDirectButtonStates.Down;
                         vsAudioCommand.SendAction(pelteMexActionsObj_client);
                     }
@@ -196,7 +196,7 @@ namespace PelteMex.Views
                 {
                     lock (pelteMexActionsObj_client)
                     {
-                        VsAudioCommand_Nonification();
+                        ResetButtonStates();
                         pelteMexActionsObj_client.FastForward = PelteMexActionsObj.VocalDirectButtonStates.Up;
                         vsAudioCommand.SendAction(pelteMexActionsObj_client);
                     }
@@ -235,7 +235,7 @@ namespace PelteMex.Views
                 {
                     lock (pelteMexActionsObj_client)
                     {
-                        VsAudioCommand_Nonification();
+                        ResetButtonStates();
                         pelteMexActionsObj_client.InsertOverWrite = PelteMexActionsObj.VocalDirectButtonStates.Down;
                         vsAudioCommand.SendAction(pelteMexActionsObj_client);
                     }
@@ -270,7 +270,7 @@ namespace PelteMex.Views
                 {
                     lock (pelteMexActionsObj_client)
                     {
-                        VsAudioCommand_Nonification();
+                        ResetButtonStates();
                         pelteMexActionsObj_client.InsertOverWrite = PelteMexActionsObj.VocalDirectButtonStates.Up;
                         vsAudioCommand.SendAction(pelteMexActionsObj_client);
                     }
@@ -309,7 +309,7 @@ namespace PelteMex.Views
                 {
                     lock (pelteMexActionsObj_client)
                     {
-                        VsAudioCommand_Nonification();
+                        ResetButtonStates();
                         pelteMexActionsObj_client.InstructionDictation = PelteMexActionsObj.VocalDirectButtonStates.Down;
                         vsAudioCommand.SendAction(pelteMexActionsObj_client);
                     }
@@ -344,7 +344,7 @@ namespace PelteMex.Views
                 {
                     lock (pelteMexActionsObj_client)
                     {
-                        VsAudioCommand_Nonification();
+                        ResetButtonStates();
                         pelteMexActionsObj_client.InstructionDictation = PelteMexActionsObj.VocalDirectButtonStates.Up;
                         vsAudioCommand.SendAction(pelteMexActionsObj_client);
                     }
@@ -382,7 +382,7 @@ namespace PelteMex.Views
                 {
                     lock (pelteMexActionsObj_client)
                     {
-                        VsAudioCommand_Nonification();
+                        ResetButtonStates();
                         pelteMexActionsObj_client.Cancel = PelteMexActionsObj.VocalDirectButtonStates.Down;
                         vsAudioCommand.SendAction(pelteMexActionsObj_client);
                     }
@@ -417,7 +417,7 @@ namespace PelteMex.Views
                 {
                     lock (pelteMexActionsObj_client)
                     {
-                        VsAudioCommand_Nonification();
+                        ResetButtonStates();
                         pelteMexActionsObj_client.Cancel = PelteMexActionsObj.VocalDirectButtonStates.Up;
                         vsAudioCommand.SendAction(pelteMexActionsObj_client);
                     }
@@ -464,7 +464,7 @@ namespace PelteMex.Views
                     lockAudioPosition = true;
                     lock (pelteMexActionsObj_client)
                     {
-                        VsAudioCommand_Nonification();
+                        ResetButtonStates();
                         // The same slider drives two positions. The value goes to the dictation
                         // position in dictation mode and to the instruction position in every
                         // other mode. The other position keeps its last value.

@@ -412,7 +412,7 @@ namespace PelteMex.Views
         /// Resets every button state in the client copy to Off. This covers transport, edit, mode,
         /// position and F1–F3.
         /// </summary>
-        private void VsAudioCommand_Nonification()
+        private void ResetButtonStates()
         {
             pelteMexActionsObj_client.PlayPause = PelteMexActionsObj.VocalDirectButtonStates.None;
             pelteMexActionsObj_client.Record = PelteMexActionsObj.VocalDirectButtonStates.None;

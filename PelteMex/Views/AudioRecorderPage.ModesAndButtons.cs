@@ -275,7 +275,7 @@ namespace PelteMex.Views
                     {
                         // Resetting before setting Delete makes each message carry only this
                         // button's state rather than leftovers from earlier presses.
-                        VsAudioCommand_Nonification( );
+                        ResetButtonStates( );
                         pelteMexActionsObj_client.Delete = BridaLor.PelteMexActionsObj.VocalDirectButtonStates.Down;
                         vsAudioCommand.SendAction( pelteMexActionsObj_client );
                     }
@@ -311,7 +311,7 @@ namespace PelteMex.Views
                 {
                     lock( pelteMexActionsObj_client )
                     {
-                        VsAudioCommand_Nonification( );
+                        ResetButtonStates( );
                         pelteMexActionsObj_client.Delete = BridaLor.PelteMexActionsObj.VocalDirectButtonStates.Up;
                         vsAudioCommand.SendAction( pelteMexActionsObj_client );
                     }
@@ -345,7 +345,7 @@ namespace PelteMex.Views
                 {
                     lock( pelteMexActionsObj_client )
                     {
-                        VsAudioCommand_Nonification( );
+                        ResetButtonStates( );
                         pelteMexActionsObj_client.New = BridaLor.PelteMexActionsObj.VocalDirectButtonStates.Down;
                         vsAudioCommand.SendAction( pelteMexActionsObj_client );
                     }
@@ -379,7 +379,7 @@ namespace PelteMex.Views
                 {
                     lock( pelteMexActionsObj_client )
                     {
-                        VsAudioCommand_Nonification( );
+                        ResetButtonStates( );
                         pelteMexActionsObj_client.New = BridaLor.PelteMexActionsObj.VocalDirectButtonStates.Up;
                         vsAudioCommand.SendAction( pelteMexActionsObj_client );
                     }
@@ -415,7 +415,7 @@ namespace PelteMex.Views
                 {
                     lock( pelteMexActionsObj_client )
                     {
-                        VsAudioCommand_Nonification( );
+                        ResetButtonStates( );
                         pelteMexActionsObj_client.Record = BridaLor.PelteMexActionsObj.VocalDirectButtonStates.Down;
                         vsAudioCommand.SendAction( pelteMexActionsObj_client );
                     }
@@ -665,7 +665,7 @@ namespace PelteMex.Views
                 {
                     lock( pelteMexActionsObj_client )
                     {
-                        VsAudioCommand_Nonification( );
+                        ResetButtonStates( );
                         pelteMexActionsObj_client.Record = BridaLor.PelteMexActionsObj.VocalDirectButtonStates.Up;
                         vsAudioCommand.SendAction( pelteMexActionsObj_client );
                     }
@@ -699,7 +699,7 @@ namespace PelteMex.Views
                 {
                     lock( pelteMexActionsObj_client )
                     {
-                        VsAudioCommand_Nonification( );
+                        ResetButtonStates( );
                         pelteMexActionsObj_client.FastRewind = BridaLor.PelteMexActionsObj.VocalDirectButtonStates.Down;
                         vsAudioCommand.SendAction( pelteMexActionsObj_client );
                     }

@@ -190,7 +190,7 @@ namespace PelteMex.Views
             if (connectAudioCommand)
             {
                 // The title is reset before trying, so it shows the workstation name only after
-                // line 239 or 303 runs.
+                // a connect below succeeds.
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     Title = "Mic. - Non connecté";
@@ -499,9 +499,9 @@ namespace PelteMex.Views
                     pelteMexActionsObj_client.VersionPelteMex = AppInfo.VersionString;
                     result = true;
                 }
-                catch (Exception pelteMexDatingException)
+                catch (Exception pelteMexCommandException)
                 {
-                    Console.WriteLine("ConnectToAudioCommand() : Connexion à " + App.DefaultComputer.VocalDirectPcName + " impossible : " + pelteMexDatingException.Message);
+                    Console.WriteLine("ConnectToAudioCommand() : Connexion à " + App.DefaultComputer.VocalDirectPcName + " impossible : " + pelteMexCommandException.Message);
                     result = false;
                 }
             }

@@ -57,7 +57,7 @@ namespace PelteMex.Views
         bool listBusy = false;
         bool listUpdateEnable = false;
         bool shouldReconnect = false;
-        bool connectionLostDialogOpenned = false;
+        bool connectionLostDialogOpened = false;
         bool connectionLostEventAttached = false;
         bool connectionLostInTreatment = false;
 
@@ -124,7 +124,7 @@ namespace PelteMex.Views
                 // A disabled Wi-Fi only shows the message and overlay; it does not stop the
                 // connection attempt below. If the check itself throws, the page goes on as if
                 // Wi-Fi were on.
-                if (!NetworkTools.CheckiWifi())
+                if (!NetworkTools.CheckWifi())
                 {
                     this.SetEmptyMessage("Wi-fi désactivé", "Connexion impossible...", (Color)Xamarin.Forms.Application.Current.Resources["QuaternaryColor"]);
                     this.SetInfosOverlayProperties("\uf1eb", (Color)Xamarin.Forms.Application.Current.Resources["QuaternaryColor"], "Le Wi-fi n'est actuellement pas activé sur l'appareil.\nVeuillez vérifier vos paramètres wi-fi puis retenter la connexion.", true);
@@ -233,7 +233,7 @@ namespace PelteMex.Views
         }
 
         /// <summary>
-        /// Hiding also hides the retry button and clears connectionLostDialogOpenned, so a later
+        /// Hiding also hides the retry button and clears connectionLostDialogOpened, so a later
         /// connection loss can show the dialog again. Showing changes only visibility, so set the
         /// properties first.
         /// </summary>
@@ -247,7 +247,7 @@ namespace PelteMex.Views
 
             InfoRetryButton.IsVisible = false;
             InfoFrame.IsVisible = false;
-            this.connectionLostDialogOpenned = false;
+            this.connectionLostDialogOpened = false;
         }
 
         private void SetInfosOverlayProperties(string iconGlyph, Color lightGlyphColor, Color darkGlyphColor, string text, bool retryBoutonVisible = false)
@@ -443,7 +443,7 @@ namespace PelteMex.Views
                         //Une liste liée à l'utilisateur précédent s'afficherait à son retour sur la page,
                         //l'exception indiquant que l'utilisateur ne peut pas se connecter,
                         //Cette opération permet de l'éviter
-                        if (!connectionLostDialogOpenned)
+                        if (!connectionLostDialogOpened)
                         {
                             // Cleared before the dialog so the old user's list cannot reappear, as
                             // the comment above explains.
@@ -451,7 +451,7 @@ namespace PelteMex.Views
 
                             // Set before the UI work is queued so a second pass through here
                             // cannot queue a second dialog. ShowInfosOverlay(false) resets it.
-                            this.connectionLostDialogOpenned = true;
+                            this.connectionLostDialogOpened = true;
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 this.SetEmptyMessage("Connexion au serveur perdue", "", (Color)Xamarin.Forms.Application.Current.Resources["QuaternaryColor"], "", 18, 16);

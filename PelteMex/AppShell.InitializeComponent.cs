@@ -94,8 +94,8 @@ namespace PelteMex
 
             var headerView = new Grid { BackgroundColor = Color.Transparent, HeightRequest = 150 };
             HeaderImage = new Image { Aspect = Aspect.AspectFit };
-            var lightHeaderSource = ((IMarkupExtension)new ImageResourceExtension { Source = "PelteMex.Images.Light.peltemex.png" }).ProvideValue(null);
-            var darkHeaderSource = ((IMarkupExtension)new ImageResourceExtension { Source = "PelteMex.Images.Dark.peltemex.png" }).ProvideValue(null);
+            var lightHeaderSource = new ImageResourceExtension { Source = "PelteMex.Images.Light.peltemex.png" }.ProvideValue(null);
+            var darkHeaderSource = new ImageResourceExtension { Source = "PelteMex.Images.Dark.peltemex.png" }.ProvideValue(null);
             HeaderImage.SetBinding(Image.SourceProperty, CreateAppThemeBinding(Image.SourceProperty, lightHeaderSource, darkHeaderSource));
             HeaderImage.Opacity = 0.8;
             HeaderImage.Margin = new Thickness(20);

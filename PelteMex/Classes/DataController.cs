@@ -58,7 +58,7 @@ namespace PelteMex.Classes
                 try
                 {
                     string jsonObj = File.ReadAllText(localFilename, Encoding.UTF8);
-                    return JsonConvert.DeserializeObject<List<Site>>(jsonObj); ;
+                    return JsonConvert.DeserializeObject<List<Site>>(jsonObj);
                 }
                 catch
                 {
@@ -78,7 +78,7 @@ namespace PelteMex.Classes
                 try
                 {
                     string jsonObj = File.ReadAllText(localFilename, Encoding.UTF8);
-                    return JsonConvert.DeserializeObject<Computer>(jsonObj); ;
+                    return JsonConvert.DeserializeObject<Computer>(jsonObj);
                 }
                 catch
                 {

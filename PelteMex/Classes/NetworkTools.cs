@@ -11,26 +11,12 @@ namespace PelteMex.Classes
     {
         public static bool CheckNetwork()
         {
-            bool statut = false;
-
-            if (Xamarin.Essentials.Connectivity.NetworkAccess == NetworkAccess.Internet)
-            {
-                statut = true;
-            }
-
-            return statut;
+            return Xamarin.Essentials.Connectivity.NetworkAccess == NetworkAccess.Internet;
         }
 
         public static bool CheckWifi()
         {
-            bool statut = false;
-
-            if (Xamarin.Essentials.Connectivity.ConnectionProfiles.Contains(ConnectionProfile.WiFi))
-            {
-                statut = true;
-            }
-
-            return statut;
+            return Xamarin.Essentials.Connectivity.ConnectionProfiles.Contains(ConnectionProfile.WiFi);
         }
     }
 }

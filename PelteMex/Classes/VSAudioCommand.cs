@@ -141,7 +141,7 @@ namespace PelteMex.Classes
                         while (_tcpClient.Available == 0)
                         {
                             Thread.Sleep(20);
-                            if ((((double)(sw.ElapsedTicks - (double)ticks)) / (double)Stopwatch.Frequency) * 1000 > 3000)
+                            if ((double)(sw.ElapsedTicks - ticks) / Stopwatch.Frequency * 1000 > 3000)
                             {
                                 //Timeout Lost                               
                                 ConnectionLost?.Invoke("Le serveur n'a pas répondu dans le délai imparti");
@@ -252,15 +252,11 @@ namespace PelteMex.Classes
 
         private int GetSerializedObjSize(PelteMexActionsObj obj)
         {
-            int taille = 0;
-
             using (MemoryStream memoryStream = new MemoryStream())
             {
                 binaryFormatter.Serialize(memoryStream, obj);
-                taille = memoryStream.ToArray().Length;
+                return memoryStream.ToArray().Length;
             }
-
-            return taille;
         }
     }
 }

@@ -396,7 +396,7 @@ namespace PelteMex.Classes
             if (m_JitterBufferClientRecording != null)
                 m_JitterBufferClientRecording.DataAvailable -= OnJitterBufferClientDataAvailableRecording;
 
-            m_JitterBufferClientRecording = new JitterBuffer(null, (RecordingJitterBufferCount), RecordingJitterMillisecondInterval);
+            m_JitterBufferClientRecording = new JitterBuffer(null, RecordingJitterBufferCount, RecordingJitterMillisecondInterval);
             m_JitterBufferClientRecording.DataAvailable += OnJitterBufferClientDataAvailableRecording;
         }
         private void OnJitterBufferClientDataAvailableRecording(object sender, RTPPacket rtp)

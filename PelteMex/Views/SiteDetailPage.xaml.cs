@@ -66,7 +66,7 @@ namespace PelteMex.Views
 
 		void CancelButtonPressed(object sender, EventArgs e)
 		{
-			if (Device.RuntimePlatform == "Android")
+			if (Device.RuntimePlatform == Device.Android)
 			{
 				// EmulateBackPressed must be assigned before this runs on Android, or the call
 				// throws.
@@ -107,7 +107,7 @@ namespace PelteMex.Views
 				{
 					canGoBack = true;
 
-					if (Device.RuntimePlatform == "Android")
+					if (Device.RuntimePlatform == Device.Android)
 					{
 						EmulateBackPressed();
 					}
@@ -120,7 +120,7 @@ namespace PelteMex.Views
 			else
 			{
 				canGoBack = true;
-				if (Device.RuntimePlatform == "Android")
+				if (Device.RuntimePlatform == Device.Android)
 				{
 					EmulateBackPressed();
 				}

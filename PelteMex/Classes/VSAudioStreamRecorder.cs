@@ -25,7 +25,7 @@ namespace PelteMex.Classes
             AudioStreamRecorder.InitializeRecorder(16000);
             bufferSize = AudioStreamRecorder.BufferSize;
 
-            AudioStreamRecorder.OnAudioBuffer += AudioStreamRecorder_onAudioBuffer;
+            AudioStreamRecorder.OnAudioBuffer += AudioStreamRecorder_OnAudioBuffer;
             AudioStreamRecorder.OnActiveChanged += AudioStreamRecorder_OnActiveChanged;
             AudioStreamRecorder.OnException += AudioStreamRecorder_OnException;
         }
@@ -38,7 +38,7 @@ namespace PelteMex.Classes
         {
         }
 
-        private void AudioStreamRecorder_onAudioBuffer(object sender, byte[] buffer)
+        private void AudioStreamRecorder_OnAudioBuffer(object sender, byte[] buffer)
         {
             OnWAVBufferReady?.Invoke(this, buffer);
             OnAudioPeakChanged?.Invoke(this, GetPeakMono(buffer));

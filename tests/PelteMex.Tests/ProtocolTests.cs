@@ -97,7 +97,8 @@ namespace PelteMex.Tests
                 // Not the 3 s silence of a peer that sends nothing.
                 Assert.True(SpinWait.SpinUntil(() => reason != null, TimeSpan.FromSeconds(5)), "command link dropped");
                 Assert.Equal("", reason);
-                Assert.False(command.IsRunning);
+                // The link is reported lost just before the client stops.
+                Assert.True(SpinWait.SpinUntil(() => !command.IsRunning, TimeSpan.FromSeconds(1)), "command client stopped");
             }
             finally
             {
